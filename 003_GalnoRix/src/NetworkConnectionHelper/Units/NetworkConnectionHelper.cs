@@ -1,0 +1,7 @@
+namespace NetworkConnectionHelper.Units {
+    /// <summary>
+    /// Empty class sharing its namespace's last segment; it declares no members.
+    /// </summary>
+    public class NetworkConnectionHelper {
+    }
+}
