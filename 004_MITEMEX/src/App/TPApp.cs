@@ -73,11 +73,11 @@ namespace MITEMEX.App {
 
             {
                 var nlogConfig = NLog.LogManager.Configuration;
-                // Skipped when NLog has no configuration or no named targets, so no Sentry
+                // Skipped when NLog has no configuration or no target named "Sentry", so no Sentry
                 // settings are applied in that case.
-                if (nlogConfig != null && nlogConfig.ConfiguredNamedTargets.Count != 0) {
+                var configSetting = nlogConfig?.FindTargetByName<Sentry.NLog.SentryTarget>("Sentry");
+                if (configSetting != null) {
 
-                    var configSetting = nlogConfig.FindTargetByName<Sentry.NLog.SentryTarget>("Sentry");
                     configSetting.Dsn = Settings.Default.Sentry;
 
                     string environment;

@@ -9,7 +9,7 @@ namespace MITEMEX.Azure
         /// Returns a stream at position 0, or null when the blob is missing or any call throws; the
         /// caller owns the stream.
         /// </summary>
-        public static MemoryStream GetBlobStream(BlobContainerClient client, string blobName)
+        public static MemoryStream GetBlobStream(this BlobContainerClient client, string blobName)
         {
             BlobClient blob = client.GetBlobClient(blobName);
             try
@@ -30,7 +30,7 @@ namespace MITEMEX.Azure
             return null;
         }
 
-        public static string GetBlobText(BlobContainerClient client, string blobName)
+        public static string GetBlobText(this BlobContainerClient client, string blobName)
         {
             MemoryStream stream = GetBlobStream(client, blobName);
             // Null from GetBlobStream covers both a missing blob and a failed download.
@@ -51,7 +51,7 @@ namespace MITEMEX.Azure
         /// Any exception, such as a bad SAS, no network or an auth failure, counts as unavailable,
         /// the same as the container not existing.
         /// </summary>
-        public static bool AzureAvailable(BlobContainerClient client)
+        public static bool AzureAvailable(this BlobContainerClient client)
         {
             try
             {

@@ -271,8 +271,9 @@ namespace MITEMEX.Net
                     {
                         // The availability check tells a failed update apart from having no
                         // connection, so UpdateFailed is raised only when storage can be reached.
-                        BlobContainerClient client = new BlobContainerClient(Settings.Default.TaxprepPlusSAS, "bin");
-                        if (AzureUtils.AzureAvailable(client))
+                        BlobContainerClient client = null;
+                        try { client = new BlobContainerClient(Settings.Default.TaxprepPlusSAS, "bin"); } catch { }
+                        if (client != null && AzureUtils.AzureAvailable(client))
                         {
                             AboutViewModel aboutViewModel = TPApp.Instance.Model;
                             if (aboutViewModel != null)

@@ -239,7 +239,7 @@ namespace MITEMEX.ViewModels
         {
             get
             {
-                return m_Environment ?? (m_Environment = Read("Envrionment"));
+                return m_Environment ?? (m_Environment = Read("Environment"));
             }
             set
             {
@@ -298,7 +298,7 @@ namespace MITEMEX.ViewModels
                     return path;
                 }
                 StringBuilder result = new StringBuilder(512);
-                var chars = (Int32)Kernel32.GetFinalPathNameByHandle(directoryHandle, result, (UInt32)result.Capacity);
+                var chars = (Int32)Kernel32.GetFinalPathNameByHandle(directoryHandle, result, (UInt32)result.Capacity, Kernel32.FinalPathNameOptions.FILE_NAME_NORMALIZED);
                 if (chars < 0)
                 {
                     return path;
@@ -423,8 +423,9 @@ namespace MITEMEX.ViewModels
         {
             if (SupportedVersions != null && String.IsNullOrEmpty(InstallLocation) == false)
             {
-                var lContainer = new global::Azure.Storage.Blobs.BlobContainerClient(Properties.Settings.Default.TaxprepPlusSAS, "bin");
-                if (lContainer.AzureAvailable())
+                global::Azure.Storage.Blobs.BlobContainerClient lContainer = null;
+                try { lContainer = new global::Azure.Storage.Blobs.BlobContainerClient(Properties.Settings.Default.TaxprepPlusSAS, "bin"); } catch { }
+                if (lContainer != null && lContainer.AzureAvailable())
                 {
                     var lModel = TPApp.Instance.Model;
                     lModel.AppStore.Lock();
@@ -848,7 +849,7 @@ namespace MITEMEX.ViewModels
                 Environment = lcurrentEnv;
                 uninstallKey?.Close();
                 uninstallKey?.Dispose();
-                InstallationState = AppInstallState.eUnInstalled;
+                if (bResult) InstallationState = AppInstallState.eUnInstalled;
                 RemoveSupportedVersion();
                 
                 Thread.Sleep(csWaitTime);
