@@ -520,7 +520,7 @@ public virtual TCCHVIOs Open(TFileMode mode)
 	
 	// Any write bit needs a writable compound; read-write also allows resizing and needs a block
 	// manager to allocate space.
-	if ((mode & TFileMode.fmOpenReadWrite) != 0)
+	if ((mode & TFileMode.fmOpenWrite) != 0)
 	{
 		if (thisCompound.__ReadOnly)
 		{

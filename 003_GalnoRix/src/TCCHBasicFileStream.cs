@@ -80,7 +80,7 @@ namespace GalnoRix
             #endregion
             if ((aMode & TFileMode.fmOpenWrite) == 0)
             {
-                FCapability = FCapability & (~TCCHVIOsCapabilities.vioAllowWrite);
+                FCapability = FCapability & (~TCCHVIOsCapabilities.vioCanWrite);
             }
         }
 
@@ -284,7 +284,7 @@ namespace GalnoRix
             FCapability = TCCHVIOsCapabilities.vioAllCapabilities;
             if ((Mode & TFileMode.fmOpenWrite) == 0)
             {
-                FCapability = FCapability & (~TCCHVIOsCapabilities.vioAllowWrite);
+                FCapability = FCapability & (~TCCHVIOsCapabilities.vioCanWrite);
             }
 
             Result = FHandle != IntPtr.Zero;
@@ -379,7 +379,7 @@ namespace GalnoRix
             // fmOpenWrite bit.
             if ((aMode != TFileMode.fmCreate) && (((aMode & TFileMode.fmOpenWrite) == 0)))
             {
-                FCapability = FCapability & (~TCCHVIOsCapabilities.vioAllowWrite);
+                FCapability = FCapability & (~TCCHVIOsCapabilities.vioCanWrite);
             }
             #region for transaction
             FDirty = false;

@@ -275,6 +275,7 @@ namespace GalnoRix
         vioCanWrite = 2,
         vioCanSeek = 4,
         vioCanResize = 8,
+        vioShrinkOnly = 16,
         vioAllCapabilities = (vioCanResize | vioCanSeek | vioCanRead | vioCanWrite)
     }
 

@@ -162,10 +162,10 @@ namespace GalnoRix
 
       #region Overridden VIO Methods
 
-      public void Close()
+      public override void Close()
          {
-         if (FHostVIOs != null && (Capability & TCCHVIOsCapabilities.vioCanResize) != 0)
-            FUsedSegments.PopDownToExactSize(FFreeSegments, (uint)FSize);
+         Dispose(true);
+         GC.SuppressFinalize(this);
          }
 
       public virtual void Kill()
@@ -330,11 +330,11 @@ namespace GalnoRix
 
       #region IDisposable Members
 
-      protected virtual void Dispose(bool disposing)
+      protected override void Dispose(bool disposing)
          {
-         // A finalizer call skips Close, because the segment stacks are managed objects.
-         if (disposing) // we are the source Managed instance that needs to dispose of managed resources, too
-            Close();
+         // A finalizer call skips the trimming, because the segment stacks are managed objects.
+         if (disposing && FHostVIOs != null && (Capability & TCCHVIOsCapabilities.vioCanResize) != 0)
+            FUsedSegments.PopDownToExactSize(FFreeSegments, (uint)FSize);
          }
 
       public void Dispose()

@@ -161,14 +161,14 @@ namespace GalnoRix
         {
             // Both checks test a single flag of the same result, so a template can be visible
             // without being openable.
-            Enum_TCCHSupportedAction1 Result = ValidateCalcVersion(ACalcVersion);
-            return Result.HasFlag(Enum_TCCHSupportedAction1.saCanView);
+            TCCHSupportedAction Result = ValidateCalcVersion(ACalcVersion);
+            return Result.HasFlag(TCCHSupportedAction.saCanView);
         }
 
         public bool CanOpenWithCalcInTemplateManager(string ACalcVersion)
         {
-            Enum_TCCHSupportedAction1 Result = ValidateCalcVersion(ACalcVersion);
-            return Result.HasFlag(Enum_TCCHSupportedAction1.saCanOpen);
+            TCCHSupportedAction Result = ValidateCalcVersion(ACalcVersion);
+            return Result.HasFlag(TCCHSupportedAction.saCanOpen);
         }  
 
         public bool IsPredefined

@@ -82,6 +82,7 @@ namespace GalnoRix
                     {
                         parent.SetReSizingVIOs(this, false);
                     }
+                    FParentEntry = null;
                 }
 
                 // The used-segment stack is the entry's block list handed over at construction,

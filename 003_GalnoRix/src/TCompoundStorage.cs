@@ -523,25 +523,25 @@ namespace GalnoRix
                             aStream = GetVIOs(TCCHVIOsCapabilities.vioCanRead | TCCHVIOsCapabilities.vioCanSeek);
                             // Decryption and decompression layers wrap the raw view only when the
                             // entry's flags ask for them.
-                            if (IsEncrypted)
-                            {
-                                aStream = new TCCHEncryptedVIOs(aStream, TFileMode.fmOpenRead, true, false);
-                            }
                             if (IsCompressed)
                             {
                                 aStream = new TCCHCompressedStream(aStream, TFileMode.fmOpenRead);
+                            }
+                            if (IsEncrypted)
+                            {
+                                aStream = new TCCHEncryptedVIOs(aStream, TFileMode.fmOpenRead, true, false);
                             }
                             // The size prefix must lie in 4..16777216 bytes (16 MiB). Four bytes
                             // is the smallest table: two zero word counts.
                             aDataSize = aStream.ReadLongInt();
                             Load_ErrorIf((aDataSize < 4) || (aDataSize > 16777216));
 
-                            FChildData.Dispose();
+                            FChildData?.Dispose();
                             FChildData = new TCCHMemoryStream(1);
                             FChildData.Capacity = aDataSize;
 
                             FChildData.CopyFrom(aStream, aDataSize);
-                            ((TCompoundEntryVIOs)aStream).Dispose();
+                            aStream.Dispose();
                         }
                         FChildData.Position = 0;
                         C = FChildData.ReadWord();
@@ -676,12 +676,12 @@ namespace GalnoRix
                     if (!LoadOnlyTheOne)
                     {
                         this.AddState(TCompoundEntryStates.cesLoaded);
-                        this.RemoveStates(TCompoundEntryStates.cesChanged, TCompoundEntryStates.cesChildChanged);
+                        this.RemoveStates(new TCompoundEntryStates[] { TCompoundEntryStates.cesChanged, TCompoundEntryStates.cesChildChanged });
                     }
                     else
                     {
                         this.AddState(TCompoundEntryStates.cesLoadedOnlyOne);
-                        this.RemoveStates(TCompoundEntryStates.cesChanged, TCompoundEntryStates.cesChildChanged);
+                        this.RemoveStates(new TCompoundEntryStates[] { TCompoundEntryStates.cesChanged, TCompoundEntryStates.cesChildChanged });
                     }
                 }
                 finally

@@ -1,0 +1,7 @@
+namespace GalnoRix
+{
+    /// <summary>A configuration read and written by section and key.</summary>
+    public interface ICCHConfiguration
+    {
+    }
+}
