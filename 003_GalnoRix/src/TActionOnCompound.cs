@@ -264,6 +264,23 @@ namespace GalnoRix
              return Result;
          }
 
+         /// <summary>
+         /// The 10-byte Delphi extended that DelphiExtendedToDouble reads back: the double's
+         /// mantissa with its explicit leading bit, and its exponent rebased from 1023 to 16383.
+         /// </summary>
+         static byte[] DoubleToDelphiExtended(double value) 
+         {
+             long bits = BitConverter.DoubleToInt64Bits(value);
+             var Result = new byte[10];
+             if ((bits & 0x7FFFFFFFFFFFFFFFL) == 0) return Result;
+             long mantissa = unchecked((long)0x8000000000000000UL) | ((bits & 0xFFFFFFFFFFFFFL) << 11);
+             int exp = (int)((bits >> 52) & 0x7FF) + 0x3c00;
+             BitConverter.GetBytes(mantissa).CopyTo(Result, 0);
+             Result[8] = (byte)exp;
+             Result[9] = (byte)((exp >> 8) | (bits < 0 ? 0x80 : 0));
+             return Result;
+         }
+
          public double ReadDec(string thePath) 
          {
              double e = 0.0;
@@ -641,7 +658,7 @@ namespace GalnoRix
                      } 
                      else 
                      {
-                         theCompoundEntry.SetIsCompressed(false);
+                         theCompoundEntry.SetIsEncrypted(false);
                      }
                      // Only when neither compression nor encryption applies is the stream stored
                      // plainly.
@@ -837,9 +854,9 @@ namespace GalnoRix
                             if (binary) 
                             {
                                 m_bwritetoheader = true;
-                                theHeader = new byte[3 + 4];
+                                Array.Resize(ref theHeader, 3 + 10);
                                 theHeader[2] = (byte)'H';
-                                Buffer.BlockCopy(BitConverter.GetBytes(aDouble), 0, theHeader, 3, 8);
+                                Buffer.BlockCopy(DoubleToDelphiExtended(theValue), 0, theHeader, 3, 10);
                             }
                         }
                         else

@@ -115,6 +115,20 @@ namespace GalnoRix
 
         private void Open(TFileMode aMode)
         {
+            try
+            {
+                OpenHost(aMode);
+            }
+            catch
+            {
+                ((IDisposable)HostVIOs)?.Dispose();
+                HostVIOs = null;
+                throw;
+            }
+        }
+
+        private void OpenHost(TFileMode aMode)
+        {
             Header = new TCompoundHeader();
             if (aMode == TFileMode.fmCreate)
             {

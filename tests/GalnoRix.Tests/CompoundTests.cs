@@ -50,5 +50,151 @@ namespace GalnoRix.Tests
                 Assert.Equal("top", ReadText(compound, "Top"));
             }
         }
+    
+        [Fact]
+        public void CompressedAndEncryptedStreamsAreReadBackAfterReopening()
+        {
+            string longText = new string('x', 5000) + "end";
+            using (var compound = new TCompound(FileName, TFileMode.fmCreate))
+            {
+                compound.setCompressedVIOs("Packed", Text(longText));
+                compound.SetEncryptedVIOs("Secret", Text("password"));
+            }
+
+            Assert.True(new FileInfo(FileName).Length < 4000);
+            Assert.DoesNotContain("password", File.ReadAllText(FileName));
+            using (var compound = new TCompound(FileName, TFileMode.fmOpenRead))
+            {
+                Assert.True(compound["Packed"].GetIsCompressed());
+                Assert.True(compound["Secret"].GetIsEncrypted());
+                Assert.Equal(longText, ReadText(compound, "Packed"));
+                Assert.Equal("password", ReadText(compound, "Secret"));
+            }
+        }
+
+        [Fact]
+        public void ValuesWrittenByActionOnCompoundAreReadByTheResourceManager()
+        {
+            var lines = new ShineOn.Rtl.TStringList();
+            lines.Add("first");
+            lines.Add("second");
+            using (var compound = new TCompound(FileName, TFileMode.fmCreate))
+            {
+                var action = new TActionOnCompound(compound);
+                Assert.True(action.Write(TActionOnCompound.cstSTR, "UUSSU".ToCharArray(), @"Res\Short", "inline"));
+                Assert.True(action.Write(TActionOnCompound.cstSTR, "CCBBU".ToCharArray(), @"Res\Long", new string('y', 100)));
+                Assert.True(action.Write(TActionOnCompound.cstSTR, "UUBBE".ToCharArray(), @"Res\Hidden", "secret"));
+                Assert.True(action.Write(TActionOnCompound.cstINT, "UUSSU".ToCharArray(), @"Res\Int", 42));
+                Assert.True(action.Write(TActionOnCompound.cstDEC, "UUBBU".ToCharArray(), @"Res\Dec", 2.5));
+                Assert.True(action.Write(TActionOnCompound.cstBOOL, "UUSSU".ToCharArray(), @"Res\Bool", "TRUE"));
+                Assert.True(action.Write(TActionOnCompound.cstLINE, "UUBBU".ToCharArray(), @"Res\Lines", lines));
+            }
+
+            using (var resMan = new TCCHResManLite(FileName))
+            {
+                Assert.Equal("inline", resMan.GetString(@"Res\Short"));
+                Assert.Equal(new string('y', 100), resMan.GetString(@"Res\Long"));
+                Assert.Equal("secret", resMan.GetString(@"Res\Hidden"));
+                Assert.Equal(42, resMan.GetInt(@"Res\Int"));
+                Assert.Equal(2.5, resMan.GetDec(@"Res\Dec"));
+                Assert.True(resMan.GetBool(@"Res\Bool"));
+                var read = new ShineOn.Rtl.TStringList();
+                Assert.Equal(2, resMan.GetLines(@"Res\Lines", read));
+                Assert.Equal("second", read[1]);
+                Assert.False(resMan.PathExists(@"Res\Missing"));
+                Assert.Equal("", resMan.GetString(@"Res\Missing"));
+            }
+        }
+
+        [Fact]
+        public void ATemplateHeaderIsSavedAndValidatedAgainstCalcVersions()
+        {
+            var header = new TCCHTemplateCompoundHeader { Signature = "SIG", Version = "1.2", CalcVersion = "2023.1" };
+            using (var compound = new TCompound(FileName, TFileMode.fmCreate))
+                header.SaveToCompound(compound);
+
+            var loaded = new TCCHTemplateCompoundHeader();
+            using (var compound = new TCompound(FileName, TFileMode.fmOpenRead))
+                loaded.LoadFromCompound(compound);
+
+            Assert.Equal("SIG", loaded.Signature);
+            Assert.Equal("1.2", loaded.Version);
+            Assert.True(loaded.CanOpenWithCalcInTemplateManager("2023.4"));
+            Assert.True(loaded.IsVisibleWithCalcInTemplateManager("2022.9"));
+            Assert.False(loaded.CanOpenWithCalcInTemplateManager("2022.9"));
+            Assert.False(loaded.IsVisibleWithCalcInTemplateManager("2024.1"));
+        }
+
+        [Fact]
+        public void MissingPathsAndFilesAreRefusedOrNull()
+        {
+            Assert.Throws<ECompoundError>(() => new TCompound(FileName, TFileMode.fmOpenRead));
+            File.WriteAllText(FileName, "not a compound file at all, too short?");
+            Assert.Throws<ECompoundError>(() => new TCompound(FileName, TFileMode.fmOpenRead));
+            Assert.Throws<EResourcesManagerErrorClass>(() => new TCCHResManLite(Path.Combine(dir, "none.cmp")));
+
+            using (var compound = new TCompound(FileName, TFileMode.fmCreate))
+            {
+                Assert.Null(compound[@"No\Such"]);
+                Assert.Null(compound.Vios["Nothing"]);
+            }
+        }
+
+        [Fact]
+        public void AReadOnlyCompoundRefusesWrites()
+        {
+            using (var compound = new TCompound(FileName, TFileMode.fmCreate))
+                compound.Vios["Value"] = Text("v");
+
+            using (var compound = new TCompound(FileName, TFileMode.fmOpenRead))
+            {
+                var stream = (ICompoundStream)compound["Value"];
+                Assert.Throws<ECompoundError>(() => stream.Open(TFileMode.fmOpenReadWrite));
+                Assert.Throws<ECompoundError>(() => compound.Pack());
+            }
+        }
+
+        [Fact]
+        public void RemovedAndRenamedEntriesStayThatWayAfterReopeningAndPacking()
+        {
+            using (var compound = new TCompound(FileName, TFileMode.fmCreate))
+            {
+                compound.Vios[@"S\Keep"] = Text(new string('k', 3000));
+                compound.Vios[@"S\Drop"] = Text(new string('d', 3000));
+                compound.Vios[@"S\Old"] = Text("renamed");
+            }
+            long before = new FileInfo(FileName).Length;
+
+            using (var compound = new TCompound(FileName, TFileMode.fmOpenReadWrite))
+            {
+                Assert.True(compound[@"S\Drop"].Remove());
+                Assert.True(compound[@"S\Old"].Rename("New"));
+            }
+            using (var compound = new TCompound(FileName, TFileMode.fmOpenReadWrite))
+                compound.Pack();
+
+            using (var compound = new TCompound(FileName, TFileMode.fmOpenRead))
+            {
+                Assert.Null(compound[@"S\Drop"]);
+                Assert.Null(compound[@"S\Old"]);
+                Assert.Equal("renamed", ReadText(compound, @"S\New"));
+                Assert.Equal(new string('k', 3000), ReadText(compound, @"S\Keep"));
+            }
+            Assert.True(new FileInfo(FileName).Length < before);
+        }
+
+        [Fact]
+        public void TheFreeBlockHeapMergesAdjacentRanges()
+        {
+            var heap = new TCCHSegmentHeap();
+            heap.Push(TCCHSegmentStack.MakeSegment(100, 200));
+            heap.Push(TCCHSegmentStack.MakeSegment(300, 400));
+            heap.Push(TCCHSegmentStack.MakeSegment(200, 300));
+
+            Assert.Equal(1, heap.Count);
+            Assert.Equal(100u, heap[0].Start);
+            Assert.Equal(400u, heap[0].Stop);
+            Assert.Equal(300, heap.TotalSize);
+        }
     }
 }

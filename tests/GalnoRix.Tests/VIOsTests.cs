@@ -1,0 +1,130 @@
+using System;
+using System.IO;
+using GalnoRix;
+using Xunit;
+
+namespace GalnoRix.Tests
+{
+    public class VIOsTests : IDisposable
+    {
+        private readonly string dir = Path.Combine(Path.GetTempPath(), "galnorix-" + Guid.NewGuid().ToString("N"));
+
+        public VIOsTests()
+        {
+            Directory.CreateDirectory(dir);
+        }
+
+        public void Dispose()
+        {
+            Directory.Delete(dir, true);
+        }
+
+        private static void WriteValues(TCCHVIOs vios)
+        {
+            vios.WriteInteger(-7);
+            vios.WriteDouble(1.25);
+            vios.WriteDecimal(12.34m);
+            vios.WriteBoolean(true);
+            vios.WriteChar('é');
+            vios.WriteString("text");
+            vios.WriteShortString("short");
+            vios.WriteLine("line");
+        }
+
+        private static void AssertValues(TCCHVIOs vios)
+        {
+            vios.Position = 0;
+            Assert.Equal(-7, vios.ReadInteger());
+            Assert.Equal(1.25, vios.ReadDouble());
+            Assert.Equal(12.34m, vios.ReadDecimal());
+            Assert.True(vios.ReadBoolean());
+            Assert.Equal('é', vios.ReadChar());
+            Assert.Equal("text", vios.ReadString());
+            Assert.Equal("short", vios.ReadShortString());
+            Assert.Equal("line", vios.ReadLine(out string _));
+            Assert.True(vios.EOF);
+        }
+
+        [Fact]
+        public void TypedValuesRoundTripThroughEveryKindOfStream()
+        {
+            var memory = new TCCHMemoryStream();
+            WriteValues(memory);
+            AssertValues(memory);
+
+            string file = Path.Combine(dir, "values.bin");
+            using (var stream = new TCCHFileStream(file, TFileMode.fmCreate))
+                WriteValues(stream);
+            using (var stream = new TCCHFileStream(file, TFileMode.fmOpenRead))
+                AssertValues(stream);
+
+            string basic = Path.Combine(dir, "basic.bin");
+            using (var stream = new TCCHBasicFileStream(basic, TFileMode.fmCreate, true))
+                WriteValues(stream);
+            using (var stream = new TCCHBasicFileStream(basic, TFileMode.fmOpenRead, true))
+                AssertValues(stream);
+
+            var temp = Compound.GetTemporaryVIOs();
+            WriteValues(temp);
+            AssertValues(temp);
+            ((IDisposable)temp).Dispose();
+        }
+
+        [Fact]
+        public void ARangeViewSeesOnlyItsPartOfTheHost()
+        {
+            var host = new TCCHMemoryStream(System.Text.Encoding.ASCII.GetBytes("0123456789"));
+            var range = new TCCHRangeVIOs(host, 3, 4);
+
+            var buffer = new byte[10];
+            range.Position = 0;
+            Assert.Equal(4, range.Read(buffer, 0, 10));
+            Assert.Equal("3456", System.Text.Encoding.ASCII.GetString(buffer, 0, 4));
+            Assert.Equal(4, range.Size);
+        }
+
+        [Fact]
+        public void ShellPathsCollapseToPlaceholdersAndExpandBack()
+        {
+            string appData = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData);
+            string path = Path.Combine(appData, "ns", "System.Software.dat");
+
+            string collapsed = TCCHVIOs.CollapseShellPath(path);
+
+            Assert.StartsWith(TCCHVIOs.SH_APPDATA, collapsed);
+            Assert.Equal(path, TCCHVIOs.ExpandShellPath(collapsed));
+            Assert.Equal("relative/file", TCCHVIOs.ExpandShellPath("relative/file"));
+        }
+
+        private sealed class Query : ICCHStorageQuery
+        {
+            public Query(string id) { Identifier = id; }
+            public string Identifier { get; }
+        }
+
+        private sealed class Storage : ICCHStorage { }
+
+        private sealed class Creator : TCCHStorageCreator
+        {
+            public override void GetStorage(ICCHStorageQuery aStorageQuery, out ICCHStorage aStorage)
+            {
+                aStorage = new Storage();
+            }
+        }
+
+        [Fact]
+        public void TheStorageFactoryFindsCreatorsByIdentifierIgnoringCase()
+        {
+            var factory = new TCCHStorageFactory();
+            factory.AddCreator(new Query(TCCHStorageUtils.GetCMFilterIdentifier()), new Creator());
+
+            factory.GetStorage(new Query(TCCHStorageUtils.GetCMFilterIdentifier().ToUpper()), out ICCHStorage found);
+            factory.GetStorage(new Query("Unknown"), out ICCHStorage missing);
+
+            Assert.NotNull(found);
+            Assert.Null(missing);
+            factory.RemoveCreator(new Query(TCCHStorageUtils.GetCMFilterIdentifier()));
+            Assert.Equal(0, factory.Count);
+        }
+    }
+}
