@@ -479,11 +479,9 @@ namespace GalnoRix
                     // reset when a block list was located.
                     anExplodedData.AllocatedVIOSize = 0;
                     i = 0;
-                    // The seek lands on the 2-byte count, and the read loop starts from there.
-                    aDataPack.Seek(xFramedData.FListOfBlockIndex, SeekOrigin.Begin);
-                    while (i < xFramedData.FListOfBlockCount)
+                    while (i < xListOfBloc.Count)
                     {
-                        ReadBlockItemInMemoryStream(aDataPack, ref xT);
+                        xT = xListOfBloc.Blocks[i];
                         anExplodedData.AllocatedVIOSize += (int)TCCHSegmentStack.SizeOfSegment(xT);
                         if (aListOfBlock != null)
                         {

@@ -10,7 +10,7 @@ namespace GalnoRix
 
         public static void DeleteEntry(ref TCompoundEntryList alist, UInt16 Index)
         {
-            if (Index >= alist.Count) { new ECompoundError(); }
+            if (Index >= alist.Count) { throw new ECompoundError(); }
             // The items after Index are shifted down one slot. The old last slot keeps a stale
             // copy but falls outside Count.
             for (int i = Index; i < alist.Count - 1; ++i)
@@ -26,7 +26,7 @@ namespace GalnoRix
 
 
             if (!FindEntry(ref alist, aName, ref w))
-            { new ECompoundError(); }
+            { throw new ECompoundError(); }
 
             DeleteEntry(ref alist, w);
         }
@@ -37,7 +37,7 @@ namespace GalnoRix
 
 
             if (!FindEntry(ref alist, anEntry, ref w))
-            { new ECompoundError(); }
+            { throw new ECompoundError(); }
 
             DeleteEntry(ref alist, w);
         }

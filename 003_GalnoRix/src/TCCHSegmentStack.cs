@@ -145,7 +145,7 @@ namespace GalnoRix
         public void CopyFrom(TCCHSegmentStack aStack)
         {
             Capacity = aStack.Count;
-            Count = aStack.Count;
+            Clear();
             for (int i = 0; i < aStack.Count; i++)
                 Push(aStack[i]);
         }
@@ -393,6 +393,7 @@ namespace GalnoRix
                             Stop = _E
                         };
                     }
+                    result = true;
                 }
             }
             return result;

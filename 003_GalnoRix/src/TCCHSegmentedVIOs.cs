@@ -258,7 +258,6 @@ namespace GalnoRix
             {
             if (FLogPos == 0)
                ChangeCurSegmentIdx(0);
-            else
                {
                // Walks one segment at a time, forward when the position is at or past the current
                // stop and backward when it is before the start.

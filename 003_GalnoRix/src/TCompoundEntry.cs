@@ -101,7 +101,7 @@ namespace GalnoRix
 
             // The field is rewritten at the recorded position whether or not the bit changed.
             FEntryData.Position = tmpAttributesPos;
-            FEntryData.WriteInteger((int)tmpAttributes);
+            FEntryData.WriteWord((ushort)tmpAttributes);
 
         }
 

@@ -1049,14 +1049,14 @@ namespace GalnoRix
             {
                 SNPos = SNPos + 1;
             } while ((SNPos < Id.Length) && !CompStorageSep.Contains(Id[SNPos]));
-            if (SNPos <= Id.Length)
+            if (SNPos < Id.Length)
             {
                 FindIndex = GetStorageIndexByName(Id.Substring(Index, SNPos - Index));
                 if (FindIndex < 0)
                 {
                     return Result;
                 }
-                if (SNPos < Id.Length)
+                if (SNPos < Id.Length - 1)
                 {
                     SN = GetStorages(FindIndex);
                     if (SN != null)
