@@ -1,6 +1,5 @@
 using System;
 using System.Globalization;
-using System.IO;
 using System.Threading;
 using ShineOn.Rtl;
 
@@ -35,9 +34,7 @@ namespace GalnoRix
         /// <summary>The path ended by a directory separator ('\\' or the system's).</summary>
         public static string IncludeTrailingPathDelimiter(string aPath)
         {
-            if (string.IsNullOrEmpty(aPath)) return aPath;
-            char last = aPath[aPath.Length - 1];
-            return last == '\\' || last == Path.DirectorySeparatorChar ? aPath : aPath + Path.DirectorySeparatorChar;
+            return NetUtils.AddTrailingPathDelimiter(aPath);
         }
 
         /// <summary>The full, universal form of a file name.</summary>

@@ -25,7 +25,6 @@ namespace ShineOn.Rtl
                 char c = format[i++];
                 if (c != '%') { sb.Append(c); continue; }
                 if (i < format.Length && format[i] == '%') { sb.Append('%'); i++; continue; }
-                int start = i;
                 bool left = false;
                 int width = -1, precision = -1;
                 int n = ReadNumber(format, ref i);
