@@ -133,7 +133,7 @@ namespace GalnoRix
 				TCCHNewProperties ThisSection;
 				// A section name already holding "section.key" with key Value or Enable is written
 				// directly; a name holding exactly two tokens is expected.
-				if ((".".IndexOf(aSectionName) != 0) &&
+				if (aSectionName.Contains(".") &&
 					(aKey == "Value" || aKey == "Enable"))
 				{
 					// Option registry, security or variables structured with the properties

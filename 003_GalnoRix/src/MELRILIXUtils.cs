@@ -1,5 +1,6 @@
 using System;
 using System.Globalization;
+using System.Text;
 using System.Threading;
 using ShineOn.Rtl;
 
@@ -26,6 +27,23 @@ namespace GalnoRix
         {
             ((IDisposable)aVIOs)?.Dispose();
         }
+    }
+
+    /// <summary>Names of the languages in resource paths.</summary>
+    public static class MELRILIXTypes
+    {
+        public static readonly string[] LangResName = { "EN", "FR" };
+
+        public static string LangResNameToStr(eLanguage aLanguage)
+        {
+            return LangResName[(int)aLanguage];
+        }
+    }
+
+    /// <summary>Constants shared by the settings code.</summary>
+    public static class MELRILIXIntermudeTypesConstants
+    {
+        public const string strDOTini = ".ini";
     }
 
     /// <summary>File name helpers.</summary>
@@ -82,6 +100,78 @@ namespace GalnoRix
         public static TStringList StrTokenize(string aText, char aDelimiter)
         {
             return StrTokenize(aText, aDelimiter.ToString());
+        }
+
+        /// <summary>Characters a Windows file name cannot hold.</summary>
+        public static readonly char[] INVALID_WINDOWS_FILE_CHARSET = { '\\', '/', ':', '*', '?', '"', '<', '>', '|' };
+
+        /// <summary>True for a non-empty text of hexadecimal digits only.</summary>
+        public static bool IsHexaString(string aText)
+        {
+            if (string.IsNullOrEmpty(aText)) return false;
+            foreach (char c in aText)
+            {
+                if (!Uri.IsHexDigit(c)) return false;
+            }
+            return true;
+        }
+
+        /// <summary>Fills aStrings with the parts of aText between the delimiters.</summary>
+        public static void StringToStrings(string aText, ref TStringList aStrings, string aDelimiter)
+        {
+            if (aStrings == null) aStrings = new TStringList();
+            aStrings.Clear();
+            foreach (var part in (aText ?? "").Split(new[] { aDelimiter }, StringSplitOptions.None))
+                aStrings.Add(part);
+        }
+
+        /// <summary>
+        /// The text encrypted (TCCHEncryptedVIOs) and written as hexadecimal, so it fits an INI
+        /// value.
+        /// </summary>
+        public static string EncryptString(string aText, out TCCHEncryptionError aError)
+        {
+            var data = new TCCHMemoryStream();
+            var encrypted = new TCCHEncryptedVIOs(data, TFileMode.fmCreate, false, false);
+            encrypted.Write(Encoding.UTF8.GetBytes(aText ?? ""));
+            var bytes = new byte[data.Size];
+            data.Position = 0;
+            data.Read(bytes, 0, bytes.Length);
+            aError = TCCHEncryptionError.eeSuccess;
+            return BitConverter.ToString(bytes).Replace("-", "");
+        }
+
+        /// <summary>The text EncryptString encrypted; empty with eeFailed when it is not such a text.</summary>
+        public static string DecryptString(string aText, out TCCHEncryptionError aError)
+        {
+            aError = TCCHEncryptionError.eeFailed;
+            if (!IsHexaString(aText) || aText.Length % 2 != 0) return "";
+            var bytes = new byte[aText.Length / 2];
+            for (int i = 0; i < bytes.Length; i++)
+                bytes[i] = Convert.ToByte(aText.Substring(2 * i, 2), 16);
+            try
+            {
+                var encrypted = new TCCHEncryptedVIOs(new TCCHMemoryStream(bytes), TFileMode.fmOpenRead, true, false);
+                var plain = new byte[encrypted.Size];
+                encrypted.Read(plain, 0, plain.Length);
+                aError = TCCHEncryptionError.eeSuccess;
+                return Encoding.UTF8.GetString(plain);
+            }
+            catch (EEncryptedDataException)
+            {
+                return "";
+            }
+        }
+
+        /// <summary>
+        /// A key name that never equals aKey and is the same on every call, so the encrypted value
+        /// can be found again: "K" and a hash of the name in hexadecimal.
+        /// </summary>
+        public static string EncodeKeyName(string aKey, out TCCHEncryptionError aError)
+        {
+            aError = TCCHEncryptionError.eeSuccess;
+            using (var sha = System.Security.Cryptography.SHA256.Create())
+                return "K" + BitConverter.ToString(sha.ComputeHash(Encoding.UTF8.GetBytes(aKey ?? ""))).Replace("-", "").Substring(0, 32);
         }
 
         /// <summary>True when the version equals one of a ';' or ',' separated list.</summary>

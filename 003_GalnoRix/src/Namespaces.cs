@@ -19,3 +19,13 @@ namespace MELRILIXMemoryStream { }
 namespace MELRILIXUnitsUtil { }
 namespace MELRILIXUnits { }
 namespace MELRILIXDialogUtils { }
+namespace CCHSDKFilter { }
+namespace CCHSDKLib { }
+namespace CCHSDKShared { }
+namespace CCHSDKSharedObjectModel { }
+namespace MELRILIXInterfacesBridge.VBInterfacesBridge { }
+namespace MELRILIXRuntimeBridge.VBObjectsBridge { }
+namespace MELRILIXNetworkProvider { }
+namespace MelrilixXNative { }
+namespace SecurityManagerIntf { }
+namespace Rct3e { }

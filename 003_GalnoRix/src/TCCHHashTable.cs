@@ -49,6 +49,11 @@ namespace GalnoRix
             FTable[aKey] = aValue;
         }
 
+        public bool Remove(string aKey)
+        {
+            return FTable.Remove(aKey);
+        }
+
         public void Empty()
         {
             FTable.Clear();

@@ -1,4 +1,3 @@
-using Microsoft.VisualStudio.TestTools.UnitTesting;
 using GalnoRix;
 
 namespace GalnoRix

@@ -466,7 +466,7 @@ namespace GalnoRix
         /// <param name="AProcName">Nome do procedimento</param>
         /// <param name="AFormat">Formato da mensagem</param>
         /// <param name="theArgs">Objeto que vai ser adicionado junto na mensagem</param>
-        public static void DeepTrace(string AProcName, string AFormat, Object[] theArgs)
+        public static void DeepTrace(string AProcName, string AFormat, params Object[] theArgs)
         {
             if (FTraceLevel >= TRACE_LEVEL.TRACE_DEEP)
             {
