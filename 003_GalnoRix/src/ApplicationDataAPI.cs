@@ -1,7 +1,7 @@
 using System;
 using MelrilixNative;
 using GalnoRix.Classes;
-using NetWorkProvider;
+using static GalnoRix.NetWorkProvider;
 using ShineOn.Rtl;
 using SecurityManagerIntf;
 

@@ -5,10 +5,6 @@ namespace GalnoRix
 	using System.IO;
 	using MELRILIXNative;
 	using Rct3e;
-	using INetworkProvider=MELRILIXNative.INetworkProvider;
-	using IGroup=Rct3e.IGroup;
-	using IServer=Rct3e.IServer;
-	using IUser=Rct3e.IUser;
 	using DateTime=System.DateTime;
 	using Environment=System.Environment;
 

@@ -40,6 +40,19 @@ namespace GalnoRix
         }
     }
 
+    /// <summary>Shell folder ids used by name.</summary>
+    public enum CSIDL
+    {
+        CSIDL_APPDATA = ShellFolders.CSIDL_APPDATA
+    }
+
+    /// <summary>Shell folders of the shared data.</summary>
+    public static class enumShell
+    {
+        /// <summary>The data folder shared by all users.</summary>
+        public const int SSHGFP_SHARED_APPDATA_FULLPATH = ShellFolders.CSIDL_COMMON_APPDATA;
+    }
+
     /// <summary>Constants shared by the settings code.</summary>
     public static class MELRILIXIntermudeTypesConstants
     {

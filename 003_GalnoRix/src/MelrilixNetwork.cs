@@ -243,7 +243,7 @@ namespace GalnoRix
             if (lSecurConfig != null)
             {
 
-                if (lSecurConfig.GetSecurityMode() == CCHKERNEL.enumSecurityModeManager.sUser)
+                if (lSecurConfig.GetSecurityMode() == enumSecurityModeManager.sUser)
                 {
                     FWindowsInstallerSupport = new GalnoRix.TWindowsInstallerSupport();
                     FWindowsInstallerSupport.Initialize(aUnderConstructionConfiguration, aRessourceManager, aLanguage);
@@ -252,7 +252,7 @@ namespace GalnoRix
         }
 
 
-        public override void SetCommonAllUserData(MelrilixFramework.ICCHBasicSecurity aConf)
+        public override void SetCommonAllUserData(ICCHBasicSecurity aConf)
         {
             base.SetCommonAllUserData(aConf);
 
@@ -285,7 +285,7 @@ namespace GalnoRix
 
 
 
-        public override void SetCurrentUserData(MelrilixFramework.ICCHBasicSecurity aConf, CCHKERNEL.enumFileType aFileType)
+        public override void SetCurrentUserData(ICCHBasicSecurity aConf, enumFileType aFileType)
         {
             base.SetCurrentUserData(aConf, aFileType);
         }

@@ -29,3 +29,4 @@ namespace MELRILIXNetworkProvider { }
 namespace MelrilixXNative { }
 namespace SecurityManagerIntf { }
 namespace Rct3e { }
+namespace CCHKERNEL { }

@@ -1,5 +1,5 @@
 using System.Windows.Forms;
-using NetWorkProvider;
+using static GalnoRix.NetWorkProvider;
 using SecurityManagerIntf;
 using ShineOn.Rtl;
 

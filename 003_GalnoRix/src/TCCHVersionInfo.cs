@@ -285,7 +285,7 @@ namespace GalnoRix
 
             if (WithBaseAddress)
             {
-                if ((int) SDKUtils.GetWindowsVersion() >= (int) SDKUtils.WindowsVersion.Windows2000)
+                if ((int) SDKUtils.GetWindowsVersion() >= (int) TWindowsVersion.wsWin2K)
                 {
                     Process Process = Process.GetCurrentProcess();
                     ProcessModuleCollection Modules = Process.Modules;

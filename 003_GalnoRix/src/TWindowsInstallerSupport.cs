@@ -127,7 +127,7 @@ namespace GalnoRix
                 {
                     // 38 is the CSIDL value passed for the local application data folder, as the
                     // variable name states.
-                    object CSIDLPATH_LOCALAPPDATA_VB6 = 38;
+                    int CSIDLPATH_LOCALAPPDATA_VB6 = 38;
                     ShellFolders.ShellGetFolderPath(CSIDLPATH_LOCALAPPDATA_VB6, out localAppPath);
                     localAppPath = FileUtils.IncludeTrailingPathDelimiter(localAppPath) + Namespace + "\\";
                 }
@@ -354,7 +354,7 @@ namespace GalnoRix
             aConf.GetData("User", "WindowsInstallerCommandOld", ref WindowsInstallerCommandOld);
 
             string localAppPath;
-            object CSIDLPATH_LOCALAPPDATA_VB6 = 38;
+            int CSIDLPATH_LOCALAPPDATA_VB6 = 38;
             ShellFolders.ShellGetFolderPath(CSIDLPATH_LOCALAPPDATA_VB6, out localAppPath);
 
             string Namespace = FResMan.GetString("VersionConstant\\DIRECTORY_NAME_SPACE");

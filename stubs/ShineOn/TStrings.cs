@@ -171,8 +171,8 @@ namespace ShineOn.Rtl
         public override int Add(string s)
         {
             if (!sorted) return base.Add(s);
-            int index;
-            if (Find(s, out index))
+            int index = 0;
+            if (Find(s, ref index))
             {
                 if (Duplicates == TDuplicates.dupIgnore) return index;
                 if (Duplicates == TDuplicates.dupError) throw new InvalidOperationException("String list does not allow duplicates");
@@ -182,7 +182,7 @@ namespace ShineOn.Rtl
         }
 
         /// <summary>Binary search of a sorted list: true when found, index where it is or would go.</summary>
-        public bool Find(string s, out int index)
+        public bool Find(string s, ref int index)
         {
             int lo = 0, hi = FItems.Count - 1;
             while (lo <= hi)
@@ -199,7 +199,8 @@ namespace ShineOn.Rtl
         public override int IndexOf(string s)
         {
             if (!sorted) return base.IndexOf(s);
-            return Find(s, out int index) ? index : -1;
+            int index = 0;
+            return Find(s, ref index) ? index : -1;
         }
     }
 }

@@ -96,12 +96,6 @@ namespace GalnoRix.Tests
             Assert.Equal("relative/file", TCCHVIOs.ExpandShellPath("relative/file"));
         }
 
-        private sealed class Query : ICCHStorageQuery
-        {
-            public Query(string id) { Identifier = id; }
-            public string Identifier { get; }
-        }
-
         private sealed class Storage : ICCHStorage { }
 
         private sealed class Creator : TCCHStorageCreator
@@ -116,14 +110,14 @@ namespace GalnoRix.Tests
         public void TheStorageFactoryFindsCreatorsByIdentifierIgnoringCase()
         {
             var factory = new TCCHStorageFactory();
-            factory.AddCreator(new Query(TCCHStorageUtils.GetCMFilterIdentifier()), new Creator());
+            factory.AddCreator(new TCCHStorageQuery { Identifier = TCCHStorageUtils.GetCMFilterIdentifier() }, new Creator());
 
-            factory.GetStorage(new Query(TCCHStorageUtils.GetCMFilterIdentifier().ToUpper()), out ICCHStorage found);
-            factory.GetStorage(new Query("Unknown"), out ICCHStorage missing);
+            factory.GetStorage(new TCCHStorageQuery { Identifier = TCCHStorageUtils.GetCMFilterIdentifier().ToUpper() }, out ICCHStorage found);
+            factory.GetStorage(new TCCHStorageQuery { Identifier = "Unknown" }, out ICCHStorage missing);
 
             Assert.NotNull(found);
             Assert.Null(missing);
-            factory.RemoveCreator(new Query(TCCHStorageUtils.GetCMFilterIdentifier()));
+            factory.RemoveCreator(new TCCHStorageQuery { Identifier = TCCHStorageUtils.GetCMFilterIdentifier() });
             Assert.Equal(0, factory.Count);
         }
     }
