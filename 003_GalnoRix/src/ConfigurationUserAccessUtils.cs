@@ -9,39 +9,37 @@ namespace GalnoRix
 	{
 		public static void UserConfigSetStrings(ICCHConfiguration aConfig, string ASection, string AKey, TStrings AValue, string aDelimitator)
 		{
-			// The level stays at user level until the access object is finalized, not when this
-			// method returns.
 			ICCHConfigurationUserAccess ConfigurationAccess = new TCCHConfigurationUserAccess(aConfig);
 			ConfigurationAccess.Config.SetStrings(ASection, AKey, AValue, aDelimitator);
-			ConfigurationAccess = null;
+			ConfigurationAccess.Dispose();
 		}
 	   
 		public static void UserConfigSetString(ICCHConfiguration aConfig, string ASection, string AKey, string AValue)
 		{
 			ICCHConfigurationUserAccess ConfigurationAccess = new TCCHConfigurationUserAccess(aConfig);
 			ConfigurationAccess.Config.SetString(ASection, AKey, AValue);
-			ConfigurationAccess = null;
+			ConfigurationAccess.Dispose();
 		}
 
 		public static void UserConfigSetEncryptedString(ICCHConfiguration aConfig, string ASection, string AKey, string AValue)
 		{
 			ICCHConfigurationUserAccess ConfigurationAccess = new TCCHConfigurationUserAccess(aConfig);
 			ConfigurationAccess.Config.SetEncryptedString(ASection, AKey, AValue);
-			ConfigurationAccess = null;
+			ConfigurationAccess.Dispose();
 		}
 
 		public static void UserConfigSetBoolean(ICCHConfiguration aConfig, string ASection, string AKey, bool AValue)
 		{
 			ICCHConfigurationUserAccess ConfigurationAccess = new TCCHConfigurationUserAccess(aConfig);
 			ConfigurationAccess.Config.SetBoolean(ASection, AKey, AValue);
-			ConfigurationAccess = null;
+			ConfigurationAccess.Dispose();
 		}
 
 		public static void UserConfigSetInteger(ICCHConfiguration aConfig, string ASection, string AKey, int AValue)
 		{
 			ICCHConfigurationUserAccess ConfigurationAccess = new TCCHConfigurationUserAccess(aConfig);
 			ConfigurationAccess.Config.SetInteger(ASection, AKey, AValue);
-			ConfigurationAccess = null;
+			ConfigurationAccess.Dispose();
 		}
 
 		public static void UserConfigRemoveKey(ICCHConfiguration aConfig, string ASection, string AKey)
@@ -49,7 +47,7 @@ namespace GalnoRix
 			ICCHConfigurationUserAccess ConfigurationAccess = new TCCHConfigurationUserAccess(aConfig);
 
 			ConfigurationAccess.Config.RemoveKey(ASection, AKey);
-			ConfigurationAccess = null;
+			ConfigurationAccess.Dispose();
 		}
 
 		public static void AppSysConfigRemoveKey(ICCHConfiguration aConfig, string ASection, string AKey)

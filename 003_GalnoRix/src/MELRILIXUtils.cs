@@ -53,12 +53,6 @@ namespace GalnoRix
         public const int SSHGFP_SHARED_APPDATA_FULLPATH = ShellFolders.CSIDL_COMMON_APPDATA;
     }
 
-    /// <summary>Constants shared by the settings code.</summary>
-    public static class MELRILIXIntermudeTypesConstants
-    {
-        public const string strDOTini = ".ini";
-    }
-
     /// <summary>File name helpers.</summary>
     public static class FileUtils
     {

@@ -122,8 +122,8 @@ namespace GalnoRix
         bool ApplyChangeTo(ICCHOrganizedSecurity aBasicSecurity);
     }
 
-    /// <summary>A configuration switched to the user level while the access lives.</summary>
-    public interface ICCHConfigurationUserAccess
+    /// <summary>A configuration switched to the user level until the access is disposed.</summary>
+    public interface ICCHConfigurationUserAccess : IDisposable
     {
         ICCHConfiguration Config { get; }
     }

@@ -4,7 +4,7 @@ using ShineOn.Rtl;
 namespace GalnoRix
 {
 	/// <summary>
-	/// Switches a configuration to user level for this object's lifetime.
+	/// Switches a configuration to user level until Dispose.
 	/// </summary>
 	public class TCCHConfigurationUserAccess : ICCHConfigurationUserAccess
 	{
@@ -27,9 +27,15 @@ namespace GalnoRix
 		}
 
 		/// <summary>
-		/// The level is restored only when the finalizer runs, which happens at an unpredictable
-		/// time after the object is dropped.
+		/// Restores the level the configuration had before; the finalizer does it when Dispose was
+		/// not called.
 		/// </summary>
+		public void Dispose()
+		{
+			FConfiguration.SetLevelType(FOldLevel);
+			System.GC.SuppressFinalize(this);
+		}
+
 		~TCCHConfigurationUserAccess()
 		{
 			FConfiguration.SetLevelType(FOldLevel);

@@ -147,10 +147,7 @@ namespace GalnoRix
             {
                 while (FUserLevelList.Count > 0)
                 {
-                    if (FUserLevelList[FUserLevelList.Count - 1] is ICCHBasicSecurity)
-                    {
-                        FUserLevelList.Delete(FUserLevelList.Count - 1);
-                    }
+                    FUserLevelList.Delete(FUserLevelList.Count - 1);
                 }
             }
 

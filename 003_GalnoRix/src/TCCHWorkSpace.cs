@@ -277,9 +277,7 @@ namespace GalnoRix
 
                     if (aFullPathWorkspace.Length > 0)
                     {
-                        // ChangeExtension with "" keeps the trailing dot, so "work.ini" becomes
-                        // "work.".
-                        workSpaceName = Path.ChangeExtension(Path.GetFileName(aFullPathWorkspace), "");
+                        workSpaceName = Path.GetFileNameWithoutExtension(aFullPathWorkspace);
                     }
 
                     WorkspaceInfo.WorkspaceName = workSpaceName;
@@ -308,12 +306,10 @@ namespace GalnoRix
                 int i;
                 for (i = 0; i < lList.Count; i++)
                 {
-                    if (WorkspaceInfo.WorkspaceName != lList.Strings[i])
+                    if (WorkspaceInfo.WorkspaceName != Path.GetFileNameWithoutExtension(lList.Strings[i]))
                     {
-                        // Each list entry from getWorkspaces is already a full .ini path, and here
-                        // the directory and extension are added to it again.
-                        string file_name = FileUtils.IncludeTrailingPathDelimiter(WorkspaceInfo.WorkspaceDir) +
-                        lList.Strings[i] + MELRILIXIntermudeTypesConstants.strDOTini;
+                        // Each list entry from getWorkspaces is already a full .ini path.
+                        string file_name = lList.Strings[i];
                         if (System.IO.File.Exists(file_name))
                         {
                             ICCHBasicSecurity layer = new TCCHUserSecurity() as ICCHBasicSecurity;

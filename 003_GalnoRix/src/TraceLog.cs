@@ -609,8 +609,7 @@ namespace GalnoRix
 
             for (int i = 0; i < CommandLineArgs.Length; i++)
             {
-                // An empty argument makes index 0 throw.
-                if ((CommandLineArgs[i][0] == '/') || (CommandLineArgs[i][0] == '-'))
+                if (CommandLineArgs[i].Length > 0 && ((CommandLineArgs[i][0] == '/') || (CommandLineArgs[i][0] == '-')))
                 {
                     // Only the first 4096 characters after the prefix are tokenized.
                     TStringList sl = MELRILIXStrUtils.StrTokenize(CommandLineArgs[i].Substring(1, Math.Min(CommandLineArgs[i].Length - 1, 4096)), '=');

@@ -88,5 +88,136 @@ namespace GalnoRix.Tests
 
             Assert.Contains("Top=30", File.ReadAllText(file));
         }
+    
+        private static void WriteLayer(ICCHOrganizedSecurity layer, string file, params string[] sectionKeyValues)
+        {
+            layer.Initialize(file);
+            for (int i = 0; i < sectionKeyValues.Length; i += 3)
+                layer.SetData(sectionKeyValues[i], sectionKeyValues[i + 1], sectionKeyValues[i + 2]);
+            layer.Save();
+        }
+
+        /// <summary>
+        /// Runs test with a layered configuration of a new namespace: System.Software.dat and
+        /// User.ApplicationSystem.dat in its folder under the shell's application data.
+        /// </summary>
+        private void WithConfiguration(Action<TCCHSecurConfiguration, string> test)
+        {
+            string ns = "GalnoRixTest" + Guid.NewGuid().ToString("N");
+            string resFile = Path.Combine(dir, "AppResource.rsc");
+            using (var compound = new TCompound(resFile, TFileMode.fmCreate))
+            {
+                var action = new TActionOnCompound(compound);
+                action.Write(TActionOnCompound.cstSTR, "UUSSU".ToCharArray(), @"VersionConstant\REGISTRY_NAME_SPACE", @"Software\GalnoRixTests\" + ns);
+                action.Write(TActionOnCompound.cstSTR, "UUSSU".ToCharArray(), @"VersionConstant\PRODUCT_EXE_NAME", "none.exe");
+            }
+            ShellFolders.ShellGetFolderPath(ShellFolders.CSIDL_APPDATA, out string appData);
+            string systemDir = appData + "\\" + ns + "\\";
+            Directory.CreateDirectory(systemDir);
+            try
+            {
+                var system = new TCCHSystemSecurity();
+                WriteLayer(system, systemDir + "System.Software.dat",
+                    "General", "Title", "system", "General", "Shared", "system", "Locked", "Key", "1");
+                system.SetKeyEnable("Locked", "Key", false);
+                system.Save();
+                WriteLayer(new TCCHNetworkSecurity(), systemDir + "User.ApplicationSystem.dat", "General", "Shared", "user");
+
+                using (var resMan = new TCCHResManLite(resFile))
+                {
+                    var config = new TCCHSecurConfiguration(enumSecurityModeManager.sUserNoUI, enumLevelType.ltUserConfiguration, ns, resMan)
+                    {
+                        CompleteLoad = false,
+                        OnFileNotFound = (object sender, enumFileType type, ref string file, ref bool stop) => { }
+                    };
+                    config.Load();
+                    test(config, systemDir);
+                }
+            }
+            finally
+            {
+                Directory.Delete(systemDir, true);
+            }
+        }
+
+        [Fact]
+        public void TheLayeredConfigurationReadsEachValueFromItsLayerAndRespectsDisabledKeys()
+        {
+            WithConfiguration((config, systemDir) =>
+            {
+                Assert.Equal("system", config.AsString("General", "Title", ""));
+                Assert.Equal("user", config.AsString("General", "Shared", ""));
+                Assert.False(config.SetString("Locked", "Key", "2"));
+                Assert.Equal("1", config.AsString("Locked", "Key", ""));
+                Assert.True(config.SetString("General", "Added", "v"));
+                Assert.Equal("v", config.AsString("General", "Added", ""));
+            });
+        }
+
+        [Fact]
+        public void UserLevelWritesRestoreTheLevelAfterwards()
+        {
+            WithConfiguration((config, systemDir) =>
+            {
+                config.SetLevelType(enumLevelType.ltApplicationSystem);
+                ConfigurationUserAccessUtils.UserConfigSetString(config, "General", "ByUser", "u");
+
+                Assert.Equal(enumLevelType.ltApplicationSystem, config.GetLevelType());
+                Assert.Equal("u", config.AsString("General", "ByUser", ""));
+            });
+        }
+
+        [Fact]
+        public void WorkspacesAreListedSelectedAndTheOthersLoaded()
+        {
+            WithConfiguration((config, systemDir) =>
+            {
+                ICCHWorkspace workspaces = config;
+                string wsDir = config.WorkspaceInfo.WorkspaceDir;
+                Directory.CreateDirectory(wsDir);
+                File.WriteAllText(Path.Combine(wsDir, "alpha.ini"), "[General]\r\nColor=red\r\n");
+                File.WriteAllText(Path.Combine(wsDir, "beta.ini"), "[General]\r\nColor=blue\r\n");
+
+                Assert.Equal(2, workspaces.getWorkspaces(new ShineOn.Rtl.TStringList()));
+                Assert.True(workspaces.SelectWorkspace(Path.Combine(wsDir, "alpha.ini")));
+                Assert.True(workspaces.getCurrentWorkspaceName(out string name));
+                Assert.Equal("alpha", name);
+
+                var others = new ShineOn.Rtl.TInterfaceList();
+                workspaces.OtherWorkspaces(others);
+                Assert.Equal(1, others.Count);
+                string color = "";
+                Assert.True(((ICCHBasicSecurity)others[0]).GetData("General", "Color", ref color));
+                Assert.Equal("blue", color);
+            });
+        }
+
+        [Fact]
+        public void TheTraceLogWritesItsLevelAndKeepsTheEarlierLogs()
+        {
+            TraceLog.SetTraceLogFolder(dir);
+            TraceLog.EnableTraces(TRACE_LEVEL.TRACE_NORMAL);
+            try
+            {
+                TraceLog.EnableTraceLogging(true, "Test-TraceLog.txt");
+                TraceLog.Trace("Proc", "visible %s %d", "x", 7);
+                TraceLog.DeepTrace("Proc", "hidden");
+                TraceLog.CloseTraceLogFile();
+                string first = File.ReadAllText(Path.Combine(dir, "Test-TraceLog.txt"));
+                Assert.Contains("[Proc] visible x 7", first);
+                Assert.DoesNotContain("hidden", first);
+
+                TraceLog.Trace("Proc", "second session");
+                TraceLog.CloseTraceLogFile();
+                Assert.Contains("second session", File.ReadAllText(Path.Combine(dir, "Test-TraceLog.txt")));
+                Assert.Equal(first, File.ReadAllText(TraceLog.GetLogFullPath(TraceLog.FBaseLogFileNameBak)));
+            }
+            finally
+            {
+                TraceLog.EnableTraceLogging(false);
+                TraceLog.EnableTraces(TRACE_LEVEL.TRACE_NONE);
+                TraceLog.CloseTraceLogFile();
+            }
+        }
     }
 }
