@@ -101,7 +101,7 @@ namespace GalnoRix.Tests
         /// Runs test with a layered configuration of a new namespace: System.Software.dat and
         /// User.ApplicationSystem.dat in its folder under the shell's application data.
         /// </summary>
-        private void WithConfiguration(Action<TCCHSecurConfiguration, string> test)
+        private void WithConfiguration(Action<TCCHSecurConfiguration, ICCHResMan> test)
         {
             string ns = "GalnoRixTest" + Guid.NewGuid().ToString("N");
             string resFile = Path.Combine(dir, "AppResource.rsc");
@@ -121,7 +121,8 @@ namespace GalnoRix.Tests
                     "General", "Title", "system", "General", "Shared", "system", "Locked", "Key", "1");
                 system.SetKeyEnable("Locked", "Key", false);
                 system.Save();
-                WriteLayer(new TCCHNetworkSecurity(), systemDir + "User.ApplicationSystem.dat", "General", "Shared", "user");
+                WriteLayer(new TCCHNetworkSecurity(), systemDir + "User.ApplicationSystem.dat",
+                    "General", "Shared", "user", "General", "SoftwareUriType", "utMAP");
 
                 using (var resMan = new TCCHResManLite(resFile))
                 {
@@ -131,7 +132,7 @@ namespace GalnoRix.Tests
                         OnFileNotFound = (object sender, enumFileType type, ref string file, ref bool stop) => { }
                     };
                     config.Load();
-                    test(config, systemDir);
+                    test(config, resMan);
                 }
             }
             finally
@@ -143,7 +144,7 @@ namespace GalnoRix.Tests
         [Fact]
         public void TheLayeredConfigurationReadsEachValueFromItsLayerAndRespectsDisabledKeys()
         {
-            WithConfiguration((config, systemDir) =>
+            WithConfiguration((config, resMan) =>
             {
                 Assert.Equal("system", config.AsString("General", "Title", ""));
                 Assert.Equal("user", config.AsString("General", "Shared", ""));
@@ -155,9 +156,21 @@ namespace GalnoRix.Tests
         }
 
         [Fact]
+        public void TheLanguageAndUriTypePreferencesFollowTheirSettings()
+        {
+            WithConfiguration((config, resMan) =>
+            {
+                config.SetMRULanguage("1");
+                Assert.Equal("1", new TCCHLanguageHelper(config, resMan).GetMRULanguage("0"));
+
+                Assert.Equal(enumUriType.utMAP, ((ICCHUriHelper)config).GetUriType());
+            });
+        }
+
+        [Fact]
         public void UserLevelWritesRestoreTheLevelAfterwards()
         {
-            WithConfiguration((config, systemDir) =>
+            WithConfiguration((config, resMan) =>
             {
                 config.SetLevelType(enumLevelType.ltApplicationSystem);
                 ConfigurationUserAccessUtils.UserConfigSetString(config, "General", "ByUser", "u");
@@ -170,7 +183,7 @@ namespace GalnoRix.Tests
         [Fact]
         public void WorkspacesAreListedSelectedAndTheOthersLoaded()
         {
-            WithConfiguration((config, systemDir) =>
+            WithConfiguration((config, resMan) =>
             {
                 ICCHWorkspace workspaces = config;
                 string wsDir = config.WorkspaceInfo.WorkspaceDir;
