@@ -41,7 +41,7 @@ namespace GalnoRix
         public static bool MELRILIXRunWithExitCode(string Command, bool WaitForIt, ref int ExitCode)
         {
             ExitCode = 0;
-            ProcessStartInfo info = new ProcessStartInfo(Command);
+            ProcessStartInfo info = NewStartInfo(Command);
             info.WindowStyle = ProcessWindowStyle.Normal;
 
             return(StartProcess(info, WaitForIt, ref ExitCode));
@@ -71,7 +71,7 @@ namespace GalnoRix
         public static bool  MELRILIXRunAs (string Domain, string Username, System.Security.SecureString Password, string Command,
             bool WaitForIt, ref int ExitCode)
         {
-            ProcessStartInfo info = new ProcessStartInfo(Command);
+            ProcessStartInfo info = NewStartInfo(Command);
             info.WindowStyle = ProcessWindowStyle.Normal;
             info.Password = Password;
             if (string.IsNullOrEmpty(Domain))
@@ -133,6 +133,25 @@ namespace GalnoRix
             return result;
         }
 
+        /**
+         * Splits a command line into the executable and its arguments: a quoted executable, else
+         * the text up to ".exe", else up to the first space.
+         */
+        static ProcessStartInfo NewStartInfo(string Command)
+        {
+            string command = Command.Trim();
+            int end;
+            if (command.StartsWith("\""))
+                end = command.IndexOf('"', 1) + 1;
+            else
+            {
+                end = command.IndexOf(".exe ", StringComparison.OrdinalIgnoreCase);
+                end = end >= 0 ? end + 4 : command.IndexOf(' ');
+            }
+            if (end <= 0 || end >= command.Length)
+                return new ProcessStartInfo(command.Trim('"'));
+            return new ProcessStartInfo(command.Substring(0, end).Trim('"'), command.Substring(end).Trim());
+        }
         /**
          * Actually launch a process and eventually wait it terminates
          * 

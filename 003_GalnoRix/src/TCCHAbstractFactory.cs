@@ -46,9 +46,15 @@ namespace GalnoRix
 
 		public Object CreateInstance(string progId)
 		{
-			// Type.GetType returns null for an unknown name, which ends up in the null branch
-			// above.
-			return CreateInstance(Type.GetType(progId));
+			// A registered class is found by its short or full name; otherwise Type.GetType
+			// resolves the name, and an unknown name ends up in the null branch above.
+			Type classType = Type.GetType(progId);
+			foreach (Type registered in FClassList.Values)
+			{
+				if (registered != null && (registered.Name == progId || registered.FullName == progId))
+					classType = registered;
+			}
+			return CreateInstance(classType);
 		}
 
 		public static void OutError(string SourceMethodName, string Msg)

@@ -295,7 +295,7 @@ namespace GalnoRix
                     {
                         if (0 == string.Compare(Modules[Index].FileName, FFilePath, StringComparison.InvariantCultureIgnoreCase))
                         {
-                            FBaseAddressActual = (uint)(int)Modules[Index].BaseAddress;
+                            FBaseAddressActual = (uint)(long)Modules[Index].BaseAddress;
                             break;
                         }
                     }

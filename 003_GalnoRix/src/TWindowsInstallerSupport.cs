@@ -44,7 +44,7 @@ namespace GalnoRix
 
             UserName = FConfig.AsString("Application", "Username", "<EMPTY>");
             NamespaceFileName = FConfig.AsString("ServerSystemInstaller", "Path", Path.GetDirectoryName(Environment.GetCommandLineArgs()[0]));
-            NamespaceFileName = FileUtils.MELRILIXExpandUNCFileName(Path.GetDirectoryName(NamespaceFileName));
+            NamespaceFileName = FileUtils.IncludeTrailingPathDelimiter(FileUtils.MELRILIXExpandUNCFileName(Path.GetDirectoryName(NamespaceFileName)));
             Namespace = FResMan.GetString("VersionConstant\\DIRECTORY_NAME_SPACE");
 
             // The Data\Update folder sits above the server install folder, so the
@@ -137,7 +137,7 @@ namespace GalnoRix
                 }
 
                 string serverAppPath = FConfig.AsString("ServerSystemInstaller", "Path", Path.GetDirectoryName(Environment.GetCommandLineArgs()[0]));
-                serverAppPath = FileUtils.MELRILIXExpandUNCFileName(Path.GetDirectoryName(serverAppPath));
+                serverAppPath = FileUtils.IncludeTrailingPathDelimiter(FileUtils.MELRILIXExpandUNCFileName(Path.GetDirectoryName(serverAppPath)));
                 TraceLog.Trace("TWindowsInstallerSupport.DoClienUpdate", "LocalAppPath=%s ServerAppPath=%s", new string[] { localAppPath, serverAppPath });
 
                 // The EFILE path can be relative to the server install folder, so the current

@@ -39,10 +39,10 @@ namespace GalnoRix
             List<string> VersionParts = new List<string>(aFileVersion.Split('.'));
             if (VersionParts.Count == 4)
             {
-                Result.Major = (ushort)Convert.ToInt16(VersionParts[0]);
-                Result.Minor = (ushort)Convert.ToInt16(VersionParts[1]);
-                Result.Patch = (ushort)Convert.ToInt16(VersionParts[2]);
-                Result.Build = (ushort)Convert.ToInt16(VersionParts[3]);
+                Result.Major = Convert.ToUInt16(VersionParts[0]);
+                Result.Minor = Convert.ToUInt16(VersionParts[1]);
+                Result.Patch = Convert.ToUInt16(VersionParts[2]);
+                Result.Build = Convert.ToUInt16(VersionParts[3]);
             }
             VersionParts = null;
             return Result;
