@@ -155,7 +155,7 @@ namespace Melrilix.Windows.Controls.TaskDialog
 				if (!object.Equals(fDelegateCommand.Handler, value))
 				{
 					OnPropertyChanging("Handler");
-					fDelegateCommand.ParameterOverride = value;
+					fDelegateCommand.Handler = value;
 					OnPropertyChanged("Handler");
 				}
 			}

@@ -208,7 +208,7 @@ namespace Melrilix.Windows.Controls.TaskDialog
         public string MainInstruction
         {
             get { return fMainInstruction; }
-            set { UpdateIfDifferent(ref fMainInstruction, value, "MainContent"); }
+            set { UpdateIfDifferent(ref fMainInstruction, value, "MainInstruction"); }
         }
 
         [Localizable(true)]
@@ -239,14 +239,14 @@ namespace Melrilix.Windows.Controls.TaskDialog
         public FlowDocument ExpandedInformation
         {
             get { return fExpandedInformation;}
-            set { UpdateIfDifferent(ref fExpandedInformation, value, "MainContent"); }
+            set { UpdateIfDifferent(ref fExpandedInformation, value, "ExpandedInformation"); }
         }
 
         [Localizable(true)]
         public FlowDocument Footer
         {
             get { return fFooter; }
-            set { UpdateIfDifferent(ref fFooter, value, "MainContent"); }
+            set { UpdateIfDifferent(ref fFooter, value, "Footer"); }
         }
 
         [DefaultValue(TaskDialogCommonButtons.None)]
