@@ -128,8 +128,9 @@ namespace GalnoRix
 
         public void Delete()
         {
-            // Removes the last row of the table, whatever row is current.
-            fSQL.DataTable.Rows.RemoveAt(fSQL.DataTable.Rows.Count-1);
+            // Removes the current row; the next one becomes current.
+            fSQL.DataTable.Rows.RemoveAt(fSQL.CurrentRow);
+            fEof = fSQL.CurrentRow >= fSQL.DataTable.Rows.Count;
         }
 
         public void Edit()
@@ -166,6 +167,8 @@ namespace GalnoRix
 		public void First()
 		{
 			fSQL.CurrentRow = 0;
+			fBof = true;
+			fEof = fSQL.DataTable.Rows.Count == 0;
 		}
 
         public void Free()
@@ -212,6 +215,8 @@ namespace GalnoRix
         public void Next()
         {
 			++fSQL.CurrentRow;
+			fBof = false;
+			fEof = fSQL.CurrentRow >= fSQL.DataTable.Rows.Count;
         }
 
         public void Open()

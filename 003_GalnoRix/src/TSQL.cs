@@ -72,23 +72,26 @@ private System.Data.DataTable fDataTable = null;
 
 
     /// <summary>
-    /// The path is relative to the working directory, four levels up into Data. When the file is
-    /// missing the table keeps whatever rows it already had, and the populate callback is never
-    /// invoked.
+    /// The file is read from the folder the query names; a table whose file is missing gets its
+    /// default rows.
     /// </summary>
     private void InitTable(string filename, Action populateTable)
     {
-        filename = "..\\..\\..\\..\\Data\\" + filename;
+        filename = fDataFolder + filename;
         if (System.IO.File.Exists(filename))
             fDataTable.ReadXml(filename);
-
+        else
+            populateTable();
     }
 
     private void SaveTable(string filename)
     {
-        fDataTable.WriteXml("..\\..\\..\\..\\Data\\" + filename);
+        fDataTable.WriteXml(fDataFolder + filename);
 
     }
+
+    // The folder of the file named between the query's quotes, with its trailing separator.
+    private string fDataFolder = "";
 
     /// <summary>
     /// Matching is a substring test on the query text, so the first file name found wins, checked
@@ -96,6 +99,13 @@ private System.Data.DataTable fDataTable = null;
     /// </summary>
     public void Add(string aQuery)
     {
+        int start = aQuery.IndexOf('"');
+        int end = start < 0 ? -1 : aQuery.IndexOf('"', start + 1);
+        if (end > start)
+        {
+            string file = aQuery.Substring(start + 1, end - start - 1);
+            fDataFolder = file.Substring(0, file.LastIndexOfAny(new[] { '\\', '/' }) + 1);
+        }
         if (aQuery.Contains("Server.dat"))
         {
             fDataTable = fDataSet.Tables["Server"];

@@ -25,6 +25,10 @@ namespace Melrilix
                 ("Object", typeof(int)), ("Group", typeof(int)), ("DisplayName", typeof(string)), ("Level", typeof(int)),
                 ("LocalProfil", typeof(bool)), ("Description", typeof(string)), ("InstallerCommand", typeof(string)),
                 ("EditedBy", typeof(string))));
+            // A new group gets the next id, as the database's auto-increment column gave it.
+            DataColumn groupId = Tables["Groups"].Columns["Group"];
+            groupId.AutoIncrement = true;
+            groupId.AutoIncrementSeed = 1;
             Tables.Add(NewTable("Users",
                 ("Object", typeof(int)), ("User", typeof(string)), ("Group", typeof(int)), ("Fisrt_Name", typeof(string)),
                 ("Last_Name", typeof(string)), ("Email", typeof(string)), ("Password", typeof(string)),
