@@ -22,6 +22,7 @@ namespace GalnoRix.Tests
                 var action = new TActionOnCompound(compound);
                 foreach (var script in new[] { @"Application\Network\Tables", @"Application\Network\Table2" })
                     action.Write(TActionOnCompound.cstSTR, "UUBBU".ToCharArray(), script, "CREATE TABLE \"NetworkConsole\\Server.dat\";");
+                action.Write(TActionOnCompound.cstSTR, "UUSSU".ToCharArray(), @"VersionConstant\DIRECTORY_NAME_SPACE", "TestProduct");
             }
             resMan = new TCCHResManLite(resFile);
         }
@@ -116,6 +117,69 @@ namespace GalnoRix.Tests
                 server.SetAcceptConnection(true);
                 server.Post();
                 Assert.Equal(enumAccountError.aePasswordErrorMinLength, Validate(server, "short", "abc"));
+            }
+        }
+    
+        [Fact]
+        public void TheNetworkProviderFindsTheServerOfAnInstalledFolder()
+        {
+            using (var server = new TServer(serverPath, "Data", resMan, true))
+                AddGroup(server, "Accounting", eGroupCredential.gcUser);
+
+            INetworkProvider provider = NetWorkProvider.THENetworkProvider;
+            try
+            {
+                provider.SetResMan(resMan);
+                provider.SetPath(serverPath + @"Installation\Program Files\TestProduct\");
+                IServer found = provider.GetServer();
+                Assert.NotNull(found);
+                Assert.True(found.Groups().LocateByName("Accounting"));
+
+                provider.ResetServer();
+                provider.SetPath(dir + @"\Empty\Installation\Program Files\TestProduct\");
+                Assert.Null(provider.GetServer());
+
+                provider.SetPath(serverPath + @"Elsewhere\");
+                Assert.Throws<EQualifiedDirectoriesNameSpaceNotFound>(() => provider.GetServer());
+            }
+            finally
+            {
+                provider.ResetServer();
+                NetWorkProvider.RemoveNetworkProvider();
+            }
+        }
+
+        [Fact]
+        public void AnOfflineLogonFollowsTheLocalProfile()
+        {
+            string ns = "GalnoRixTest" + Guid.NewGuid().ToString("N");
+            ShellFolders.ShellGetFolderPath(ShellFolders.CSIDL_APPDATA, out string appData);
+            string profileDir = appData + "\\" + ns + "\\";
+            Directory.CreateDirectory(profileDir);
+            try
+            {
+                var helper = new TNetworkConnectionHelper(null, null) { __Namespace = ns };
+                Assert.Equal(enumAccountValidation.avAccountError, helper.Validate("bob", "pw", enumProfileType.pLocal));
+
+                ICCHOrganizedSecurity profile = new TCCHSystemSecurity();
+                profile.Initialize(profileDir + "User.local.dat");
+                profile.SetData("User", "Name", "bob");
+                profile.SetData("User", "Password", "pw");
+                profile.SetData("User", "Group", "3");
+                profile.SetData("User", "AllowLocalProfil", "1");
+                profile.SetData("User", "RunOffline", "0");
+                profile.Save();
+                Assert.Equal(enumAccountValidation.avDenyRunOffline, helper.Validate("bob", "pw", enumProfileType.pLocal));
+
+                profile.SetData("User", "RunOffline", "1");
+                profile.Save();
+                Assert.Equal(enumAccountValidation.avOK, helper.Validate("bob", "pw", enumProfileType.pLocal));
+                Assert.Equal(3, helper.GroupName);
+                Assert.Equal(enumAccountValidation.avPasswordError, helper.Validate("bob", "other", enumProfileType.pLocal));
+            }
+            finally
+            {
+                Directory.Delete(profileDir, true);
             }
         }
     }
