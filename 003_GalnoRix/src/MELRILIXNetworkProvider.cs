@@ -196,7 +196,7 @@ namespace GalnoRix
     {
 		if(this.FOnServerPathRequested != null)
 		{
-			this.FOnServerPathRequested(Path);
+			this.FOnServerPathRequested(ref Path);
 		}
 		else
 		{
@@ -246,15 +246,14 @@ namespace GalnoRix
 				var ShareRoot = FileUtils.IncludeTrailingPathDelimiter(Environment.GetEnvironmentVariable("Temp")); 
 				ShareRoot = Path.GetFullPath(ShareRoot);
 				var rootExe = FileUtils.IncludeTrailingPathDelimiter(Path.GetDirectoryName(Environment.GetCommandLineArgs()[0]));
-				// With overwrite set to false, File.Copy throws IOException if a copy from an
-				// earlier run is still in Temp.
-				System.IO.File.Copy(rootExe + "NetworkInst.exe", ShareRoot + "NetworkInst.exe", false);
-				System.IO.File.Copy(rootExe + "AppResource.rsc", ShareRoot + "AppResource.rsc", false);
-				System.IO.File.Copy(rootExe + "gdiplus.dll", ShareRoot + "gdiplus.dll", false);
+				// A copy from an earlier update is overwritten.
+				System.IO.File.Copy(rootExe + "NetworkInst.exe", ShareRoot + "NetworkInst.exe", true);
+				System.IO.File.Copy(rootExe + "AppResource.rsc", ShareRoot + "AppResource.rsc", true);
+				System.IO.File.Copy(rootExe + "gdiplus.dll", ShareRoot + "gdiplus.dll", true);
 				if (System.IO.File.Exists(rootExe + "WindowsInstaller.ini"))
-					System.IO.File.Copy(rootExe + "WindowsInstaller.ini", ShareRoot + "WindowsInstaller.ini", false);
+					System.IO.File.Copy(rootExe + "WindowsInstaller.ini", ShareRoot + "WindowsInstaller.ini", true);
 				if (System.IO.File.Exists(rootExe + "TraceLog.ini"))
-					System.IO.File.Copy(rootExe + "TraceLog.ini", ShareRoot + "TraceLog.ini", false);
+					System.IO.File.Copy(rootExe + "TraceLog.ini", ShareRoot + "TraceLog.ini", true);
 
 				string ApplicationPath;
                 string strShareRoot;
@@ -411,7 +410,7 @@ namespace GalnoRix
 
         //the correct MSI avoid long initialization which (could) steal structured data
         string theMSIName;
-        theMSIName = Path.GetDirectoryName(Server.GetMSI()) + this.FResMan.GetString("VersionConstant\\WINDOWS_INSTALLER_PACKAGE");
+        theMSIName = FileUtils.IncludeTrailingPathDelimiter(Path.GetDirectoryName(Server.GetMSI())) + this.FResMan.GetString("VersionConstant\\WINDOWS_INSTALLER_PACKAGE");
         Result = FileUtils.MELRILIXExpandUNCFileName(Path.GetFullPath(theMSIName));
         TraceLog.Trace("TNetworkProvider.GetWindowsInstallerFileName", "result=%s", Result);
         return(Result);

@@ -612,7 +612,7 @@ namespace GalnoRix
     }
 
     public delegate void TOnOptionsRequested(ICCHConfiguration Config);
-    public delegate void TOnServerPathRequested(String path);
+    public delegate void TOnServerPathRequested(ref String path);
     public delegate void TOnServerPropertiesRequested();
     public delegate void TOnSetShowEndDialog(Boolean value);
 }

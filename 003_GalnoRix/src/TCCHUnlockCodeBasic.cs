@@ -705,7 +705,8 @@ using ShineOn.Rtl;
             AValues.Clear();
             ADescriptions.Clear();
             iUnlockCode = new TCCHUnlockCodeBasic( AResMan, null, null, aRootKey);
-            iResult = iUnlockCode.GetUnlockInfo(eLanguage.lEnglish, out AKeys, out iValues, out iDescriptions, ""); //iResult remains ok
+            iResult = iUnlockCode.GetUnlockInfo(eLanguage.lEnglish, out TStringList iKeys, out iValues, out iDescriptions, ""); //iResult remains ok
+            for (int i = 0; i < iKeys.Count; i++) { AKeys.Add(iKeys[i]); }
             {
               int k = 0;
               while (k < AKeys.Count) {

@@ -96,12 +96,16 @@ namespace GalnoRix
 			set { fBof = value; }
 		}
 		private bool fBof = false;
+		/// <summary>The current row, as text; setting a row number moves there.</summary>
 		public String Bookmark
 		{
-			get { return fBookmark; }
-			set { fBookmark = value; }
+			get { return fSQL == null ? "" : fSQL.CurrentRow.ToString(); }
+			set
+			{
+				if (fSQL != null && int.TryParse(value, out int row))
+					fSQL.CurrentRow = row;
+			}
 		}
-		private String fBookmark = "";
 		public bool ReadOnly
 		{
 			get { return fReadOnly; }

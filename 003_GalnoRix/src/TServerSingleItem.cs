@@ -53,7 +53,7 @@ namespace GalnoRix
             : base(aOwner)
         {
             FDatabaseName = aDatabaseName;
-            FTable = aTable;
+            Table = aTable;
             FCriticalSection = new TCriticalSection();
         }
 

@@ -156,8 +156,7 @@ namespace GalnoRix
 
     /// <summary>
     /// Uses the admin lockout duration when the user's group level is gcAdmin. Example: locked at
-    /// 10:00 with 15 minutes, called at 10:20, returns 5. It throws while the lock is still
-    /// running.
+    /// 10:00 with 15 minutes, called at 10:05, returns 10; once the lock has run out, 0.
     /// </summary>
     public Int32 GetRemainingLockOutMinutes()
     {
@@ -175,14 +174,15 @@ namespace GalnoRix
             HLockOutMinutes = Server.GetAdminAccountLockoutDuration();
         }
       }
-      // Unlike the other getters, this reads the current row without moving to this user's
-      // bookmark.
+      FOldBookMark = Table.Bookmark;
+      Table.Bookmark = FBookMark;
       DateTime HLockedOutDate = Table.FieldByName("LockedOut").AsDateTime;
+      Table.Bookmark = FOldBookMark;
       HLockedOutDate = HLockedOutDate.AddMinutes((double)HLockOutMinutes);
-      if (HLockedOutDate < DateTime.Now)
-        HResult = (Int32)(DateTime.Now - HLockedOutDate).TotalMinutes;
+      if (HLockedOutDate > DateTime.Now)
+        HResult = (Int32)Math.Ceiling((HLockedOutDate - DateTime.Now).TotalMinutes);
       else
-        throw (new Exception("Invalid locked out time."));
+        HResult = 0;
 
       return HResult;
     }

@@ -98,6 +98,11 @@ namespace GalnoRix.Tests
 
                 Assert.True(server.LockOut("locked"));
                 Assert.Equal(enumAccountError.aeLockOut, Validate(server, "locked", "secret1"));
+                Assert.True(server.Users().Locate("locked"));
+                var lockedUser = (IUser)server.Users().CurrentItem();
+                Assert.True(server.Users().Locate("boss"));
+                Assert.Equal(15, lockedUser.GetRemainingLockOutMinutes());
+                Assert.Equal("locked", lockedUser.GetName());
 
                 Assert.True(server.Users().Locate("disabled"));
                 var disabled = (IUser)server.Users().CurrentItem();
