@@ -179,11 +179,11 @@ namespace GalnoRix
         // to 52), so that every later entry stays on its id.
         if (ShellFolders.ShellGetFolderPath(i, out APath))
         {
-          // Trailing backslashes are removed so that all stored values have the same form.
+          // Trailing separators are removed so that all stored values have the same form.
           // CollapseShellPath relies on this when it skips exactly one separator after the prefix,
           // and Path.Combine relies on it when it adds the separator back. For example,
           // "C:\Windows\" is stored as "C:\Windows".
-          ShellStringArrayValue[i] = APath.TrimEnd(new char[] { '\\' });
+          ShellStringArrayValue[i] = APath.TrimEnd(new char[] { '\\', '/' });
           // Keys are stored upper-cased so that ExpandShellPath can look up a placeholder in any
           // casing.
           ShellStringHashtable.Insert(ShellStringArray[i].ToUpper(), ShellStringArrayValue[i]);
@@ -196,12 +196,12 @@ namespace GalnoRix
         }
       }
 
-      // The temp path ends with a backslash, which is trimmed below in the same way as the shell
+      // The temp path ends with a separator, which is trimmed below in the same way as the shell
       // folders.
       string sysDir = System.IO.Path.GetTempPath();
       if (!string.IsNullOrEmpty(sysDir))
       {
-        ShellStringArrayValue[TCCHVIOs.ShellStringArray.Length - 1] = sysDir.TrimEnd(new char[] { '\\' });
+        ShellStringArrayValue[TCCHVIOs.ShellStringArray.Length - 1] = sysDir.TrimEnd(new char[] { '\\', '/' });
         ShellStringHashtable.Insert(ShellStringArray[TCCHVIOs.ShellStringArray.Length - 1].ToUpper(), ShellStringArrayValue[TCCHVIOs.ShellStringArray.Length - 1]);
       }
 
@@ -288,7 +288,7 @@ namespace GalnoRix
           // The lookup is upper-cased to match how the keys were inserted in the static
           // constructor.
           string shellPath = ShellStringHashtable[ShellString.ToUpper()];
-          if (shellPath != "")
+          if (!string.IsNullOrEmpty(shellPath))
           {
             Result = Path.Combine(shellPath, subStr);
             // Paths starting with two backslashes are network (UNC) paths. They are expanded

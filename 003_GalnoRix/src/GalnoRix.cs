@@ -219,6 +219,12 @@ public override void SetIsEncrypted(bool value)
 				
 				outVIOs.Position = 0;
 				inVIOs.Size = 0;
+				if (IsCompressed)
+				{
+					// Encryption lies inside the compression, as Open layers them.
+					inVIOs = new TCCHCompressedStream(inVIOs, TFileMode.fmCreate);
+					outVIOs = new TCCHCompressedStream(outVIOs, TFileMode.fmOpenRead);
+				}
 				if (value)
 				{
 					// Encryption wraps the destination for writing, and decryption wraps the
@@ -548,8 +554,8 @@ public virtual TCCHVIOs Open(TFileMode mode)
 	
 	FVIOs = GetVIOs(Capabilities);
 	result = FVIOs;
-	// Compression is wrapped first and encryption outermost, so writes are compressed and then
-	// encrypted. The returned object may be a wrapper, while FVIOs stays the raw VIOs.
+	// Compression is wrapped first and encryption outermost, so writes are encrypted and then
+	// compressed. The returned object may be a wrapper, while FVIOs stays the raw VIOs.
 	if (IsCompressed)
 	{
 		result = new TCCHCompressedStream(result, mode);

@@ -317,14 +317,12 @@ namespace GalnoRix
                      if (m_bwritetoheader) 
                      {
                          aString = AnsiEncoding.GetString(theHeader, 3, theHeader.Length - 3);
-                         // Text is parsed as single precision, so digits beyond float accuracy are
-                         // lost.
-                         aDouble = Convert.ToSingle(aString);
+                         aDouble = Convert.ToDouble(aString);
                      } 
                      else 
                      {
                          theVIO.ReadString(out aString);
-                         aDouble = Convert.ToSingle(aString);
+                         aDouble = Convert.ToDouble(aString);
                      }
                  }
              }
@@ -378,8 +376,6 @@ namespace GalnoRix
                  } 
                  else 
                  {
-                     // Inline text is compared as stored, while stream text is upper-cased first,
-                     // so inline values must already be "TRUE" or "FALSE".
                      if (m_bwritetoheader) 
                      {
                          stringValue = AnsiEncoding.GetString(theHeader, 3, theHeader.Length - 3);
@@ -387,8 +383,8 @@ namespace GalnoRix
                      else 
                      {
                          theVIO.ReadString(out stringValue);
-                         stringValue = stringValue.ToUpper();
                      }
+                     stringValue = stringValue.ToUpper();
                      if (stringValue != "TRUE" && stringValue != "FALSE") 
                      {
                          var pathstring = String.Format("The Error Path is : {0}", thePath);

@@ -81,10 +81,10 @@ namespace GalnoRix
                      if ((HostVIOs.Capability & TCCHVIOsCapabilities.vioCanResize) == TCCHVIOsCapabilities.vioCanResize)
                         FUsedSegments.Push(TCCHSegmentStack.MakeLastSegment((uint)FHostVIOs.Size)); // HostVIOs is likely an FCHBox or MelrilixFileSystem
                      }
-                  // With the cursor still on the empty first range, its stop is refreshed so the
-                  // first segment becomes reachable.
-                  if (FUsedSegments.Count > 0 && FCurSegmentIdx == 0 && FCurSegmentLogStop == 0) // First SegmentRec was null []
-                     FCurSegmentLogStop = TCCHSegmentStack.SizeOfSegment(UsedSegments[0]);
+                  // The cursor's segment may have been the empty first range or have grown by a
+                  // merge, so its stop is refreshed.
+                  if (FCurSegmentIdx < FUsedSegments.Count)
+                     FCurSegmentLogStop = FCurSegmentLogStart + TCCHSegmentStack.SizeOfSegment(UsedSegments[FCurSegmentIdx]);
                   }
                else
                   if (newCapacity<oldCapacity)

@@ -212,7 +212,8 @@ namespace GalnoRix
             (p, v) =>
             {
                 FRoot.Find(p, false)?.Remove();
-                if (v != null) v.Copy(ParentStorage(p));
+                string name = p.TrimEnd(Compound.DefaultStorageSeparator);
+                if (v != null) v.Copy(ParentStorage(p))?.Rename(name.Substring(name.LastIndexOf(Compound.DefaultStorageSeparator) + 1));
             });
 
         /// <summary>The entry at aPath, created with its storages when missing.</summary>

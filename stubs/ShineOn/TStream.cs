@@ -13,13 +13,15 @@ namespace ShineOn.Rtl
     }
 
     /// <summary>
-    /// Joins Stream's void Write to Delphi's Write, which returns the count written.
+    /// Joins Stream's void Write to Delphi's Write, which returns the count written; like
+    /// Delphi's WriteBuffer, a short write raises EStreamError.
     /// </summary>
     public abstract class TStreamBase : Stream
     {
         public sealed override void Write(byte[] buffer, int offset, int count)
         {
-            WriteBytes(buffer, offset, count);
+            if (WriteBytes(buffer, offset, count) != count)
+                throw new EStreamError("Stream write error");
         }
 
         protected abstract int WriteBytes(byte[] buffer, int offset, int count);

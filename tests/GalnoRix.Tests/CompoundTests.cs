@@ -63,13 +63,16 @@ namespace GalnoRix.Tests
 
             Assert.True(new FileInfo(FileName).Length < 4000);
             Assert.DoesNotContain("password", File.ReadAllText(FileName));
-            using (var compound = new TCompound(FileName, TFileMode.fmOpenRead))
+            using (var compound = new TCompound(FileName, TFileMode.fmOpenReadWrite))
             {
                 Assert.True(compound["Packed"].GetIsCompressed());
                 Assert.True(compound["Secret"].GetIsEncrypted());
                 Assert.Equal(longText, ReadText(compound, "Packed"));
                 Assert.Equal("password", ReadText(compound, "Secret"));
+                compound["Packed"].SetIsEncrypted(true);
             }
+            using (var compound = new TCompound(FileName, TFileMode.fmOpenRead))
+                Assert.Equal(longText, ReadText(compound, "Packed"));
         }
 
         [Fact]
@@ -87,6 +90,8 @@ namespace GalnoRix.Tests
                 Assert.True(action.Write(TActionOnCompound.cstINT, "UUSSU".ToCharArray(), @"Res\Int", 42));
                 Assert.True(action.Write(TActionOnCompound.cstDEC, "UUBBU".ToCharArray(), @"Res\Dec", 2.5));
                 Assert.True(action.Write(TActionOnCompound.cstBOOL, "UUSSU".ToCharArray(), @"Res\Bool", "TRUE"));
+                Assert.True(action.Write(TActionOnCompound.cstBOOL, "UUSSU".ToCharArray(), @"Res\LowerBool", "true"));
+                Assert.True(action.Write(TActionOnCompound.cstDEC, "UUSSU".ToCharArray(), @"Res\TextDec", 1234.5678));
                 Assert.True(action.Write(TActionOnCompound.cstLINE, "UUBBU".ToCharArray(), @"Res\Lines", lines));
             }
 
@@ -98,6 +103,8 @@ namespace GalnoRix.Tests
                 Assert.Equal(42, resMan.GetInt(@"Res\Int"));
                 Assert.Equal(2.5, resMan.GetDec(@"Res\Dec"));
                 Assert.True(resMan.GetBool(@"Res\Bool"));
+                Assert.True(resMan.GetBool(@"Res\LowerBool"));
+                Assert.Equal(1234.5678, resMan.GetDec(@"Res\TextDec"));
                 var read = new ShineOn.Rtl.TStringList();
                 Assert.Equal(2, resMan.GetLines(@"Res\Lines", read));
                 Assert.Equal("second", read[1]);
@@ -181,6 +188,30 @@ namespace GalnoRix.Tests
                 Assert.Equal(new string('k', 3000), ReadText(compound, @"S\Keep"));
             }
             Assert.True(new FileInfo(FileName).Length < before);
+        }
+
+        [Fact]
+        public void StreamsAddedAndCopiedIntoAReopenedCompoundAreKept()
+        {
+            using (var compound = new TCompound(FileName, TFileMode.fmCreate))
+            {
+                compound.Vios["a"] = Text("first");
+                compound.Vios[@"S\v"] = Text("value");
+            }
+
+            using (var compound = new TCompound(FileName, TFileMode.fmOpenReadWrite))
+            {
+                compound.Vios["b"] = Text(new string('b', 20));
+                compound.Entries[@"Dst\copy"] = compound[@"S\v"];
+            }
+
+            using (var compound = new TCompound(FileName, TFileMode.fmOpenRead))
+            {
+                Assert.Equal("first", ReadText(compound, "a"));
+                Assert.Equal(new string('b', 20), ReadText(compound, "b"));
+                Assert.Equal("value", ReadText(compound, @"Dst\copy"));
+                Assert.Null(compound[@"Dst\v"]);
+            }
         }
 
         [Fact]

@@ -84,6 +84,18 @@ namespace GalnoRix.Tests
         }
 
         [Fact]
+        public void AShortWriteThroughTheStreamApiRaisesAnError()
+        {
+            var host = new TCCHMemoryStream(System.Text.Encoding.ASCII.GetBytes("0123456789"));
+            var used = new TCCHSegmentStack();
+            used.Push(TCCHSegmentStack.MakeSegment(2, 6));
+            var fixedSize = new TCCHSegmentedVIOs(host, used, null, TCCHVIOsCapabilities.vioCanWrite);
+
+            var writer = new BinaryWriter(fixedSize);
+            Assert.Throws<ShineOn.Rtl.EStreamError>(() => writer.Write(new byte[10]));
+        }
+
+        [Fact]
         public void ShellPathsCollapseToPlaceholdersAndExpandBack()
         {
             string appData = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData);
@@ -94,6 +106,10 @@ namespace GalnoRix.Tests
             Assert.StartsWith(TCCHVIOs.SH_APPDATA, collapsed);
             Assert.Equal(path, TCCHVIOs.ExpandShellPath(collapsed));
             Assert.Equal("relative/file", TCCHVIOs.ExpandShellPath("relative/file"));
+            Assert.Equal("$SH_NOSUCHFOLDER/file.txt", TCCHVIOs.ExpandShellPath("$SH_NOSUCHFOLDER/file.txt"));
+
+            string temp = Path.Combine(Path.GetTempPath(), "t.tmp");
+            Assert.Equal(temp, TCCHVIOs.ExpandShellPath(TCCHVIOs.CollapseShellPath(temp)));
         }
 
         private sealed class Storage : ICCHStorage { }
