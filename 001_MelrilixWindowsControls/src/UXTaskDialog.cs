@@ -21,6 +21,11 @@ namespace Melrilix.Windows.Controls
         public static readonly DependencyProperty IsCheckedProperty =
             DependencyProperty.Register("IsChecked", typeof(bool), typeof(UXTaskDialog), new PropertyMetadata(false));
 
+        private static readonly DependencyPropertyKey RadioButtonsPropertyKey =
+            DependencyProperty.RegisterReadOnly("RadioButtons", typeof(ICollectionView<TaskDialogButton>), typeof(UXTaskDialog), new PropertyMetadata(null));
+
+        public static readonly DependencyProperty RadioButtonsProperty = RadioButtonsPropertyKey.DependencyProperty;
+
         public static readonly DependencyProperty ProgressionProperty =
             DependencyProperty.Register("Progression", typeof(double), typeof(UXTaskDialog), new PropertyMetadata(0.0));
 
@@ -41,7 +46,11 @@ namespace Melrilix.Windows.Controls
         }
 
         /// <summary>The radio buttons of the configuration; the current one is the selected one.</summary>
-        public ICollectionView<TaskDialogButton> RadioButtons { get; private set; }
+        public ICollectionView<TaskDialogButton> RadioButtons
+        {
+            get { return (ICollectionView<TaskDialogButton>)GetValue(RadioButtonsProperty); }
+            private set { SetValue(RadioButtonsPropertyKey, value); }
+        }
 
         public bool IsChecked
         {

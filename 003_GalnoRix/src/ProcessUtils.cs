@@ -135,7 +135,8 @@ namespace GalnoRix
 
         /**
          * Splits a command line into the executable and its arguments: a quoted executable, else
-         * the text up to ".exe", else up to the first space.
+         * the text up to ".exe", else up to the first space; a command ending in ".exe" is all
+         * executable.
          */
         static ProcessStartInfo NewStartInfo(string Command)
         {
@@ -146,6 +147,8 @@ namespace GalnoRix
             else
             {
                 end = command.IndexOf(".exe ", StringComparison.OrdinalIgnoreCase);
+                if (end < 0 && command.EndsWith(".exe", StringComparison.OrdinalIgnoreCase))
+                    end = command.Length - 4;
                 end = end >= 0 ? end + 4 : command.IndexOf(' ');
             }
             if (end <= 0 || end >= command.Length)

@@ -73,11 +73,12 @@ namespace GalnoRix
 
 		public void RegisterClass(string progId)
 		{
-			// The key is the given string as written, so a type registered by name is found later
-			// only if that string matches its ToString.
-			if (!FClassList.ContainsKey(progId))
+			// The key is the resolved type's name, as CreateInstance looks it up.
+			Type classType = Type.GetType(progId);
+			string key = classType?.ToString() ?? progId;
+			if (!FClassList.ContainsKey(key))
 			{
-				FClassList.Add(progId, Type.GetType(progId));
+				FClassList.Add(key, classType);
 			}
 		}
 
@@ -88,7 +89,7 @@ namespace GalnoRix
 
 		public void UnregisterClass(string progId)
 		{
-			FClassList.Remove(progId);
+			FClassList.Remove(Type.GetType(progId)?.ToString() ?? progId);
 		}
 	}
 }

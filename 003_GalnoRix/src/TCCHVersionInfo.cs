@@ -278,9 +278,9 @@ namespace GalnoRix
             FBaseAddressActual = 0;
             FBaseAddressPreferred = 0;
             FInfoFound = false;
-            // The file time is read even when FFileFound is false, using whatever path the lookup
-            // left in FFilePath.
             FFileFound = GetVersionInfo_GetFilePathName(AFileName, ref FFilePath);
+            if (!FFileFound)
+                return;
             GetVersionInfo_GetFileTime(FFilePath, ref FFileDateTime, ref FFileDateStr, ref FFileTimeStr);
 
             if (WithBaseAddress)
@@ -310,10 +310,9 @@ namespace GalnoRix
 
             FileVersionInfo VersionInfo;
             VersionInfo = FileVersionInfo.GetVersionInfo(FFilePath);
-            if (VersionInfo != null)
+            if (VersionInfo.FileVersion != null)
             {
-                // FInfoFound is set only here, once a version object has been returned for the
-                // path.
+                // FInfoFound is set only here, once the file holds version information.
                 FInfoFound = true;
                 FLanguage = GetVersionInfo_GetLanguage();
                 FFileDescription = VersionInfo.FileDescription;

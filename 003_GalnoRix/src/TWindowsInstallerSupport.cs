@@ -125,9 +125,7 @@ namespace GalnoRix
                 // application data.
                 if (aWindowsInstallerCommand == "ADDLOCAL=ALL" | bForceRunLocal)
                 {
-                    // 38 is the CSIDL value passed for the local application data folder, as the
-                    // variable name states.
-                    int CSIDLPATH_LOCALAPPDATA_VB6 = 38;
+                    int CSIDLPATH_LOCALAPPDATA_VB6 = 28;
                     ShellFolders.ShellGetFolderPath(CSIDLPATH_LOCALAPPDATA_VB6, out localAppPath);
                     localAppPath = FileUtils.IncludeTrailingPathDelimiter(localAppPath) + Namespace + "\\";
                 }
@@ -354,7 +352,7 @@ namespace GalnoRix
             aConf.GetData("User", "WindowsInstallerCommandOld", ref WindowsInstallerCommandOld);
 
             string localAppPath;
-            int CSIDLPATH_LOCALAPPDATA_VB6 = 38;
+            int CSIDLPATH_LOCALAPPDATA_VB6 = 28;
             ShellFolders.ShellGetFolderPath(CSIDLPATH_LOCALAPPDATA_VB6, out localAppPath);
 
             string Namespace = FResMan.GetString("VersionConstant\\DIRECTORY_NAME_SPACE");
@@ -521,9 +519,10 @@ namespace GalnoRix
                         string lPropertyType = "";
                         AOrganizedSecurity.GetData(MSI_PROPERTIES_SECTION, lKeys[i], ref lProperty);
                         AOrganizedSecurity.GetData(MSI_PROPERTIESTYPE_SECTION, lKeys[i], ref lPropertyType);
-                        // Enum.Parse throws when the type entry is missing or unknown. The outer
-                        // catch then returns an empty string for all the properties.
-                        TCCHMSIPropertyType lTypePropertyType = (TCCHMSIPropertyType)Enum.Parse(typeof(TCCHMSIPropertyType), lPropertyType);
+                        // A property whose type entry is missing or unknown, such as a removed
+                        // one, is skipped.
+                        if (!Enum.TryParse(lPropertyType, out TCCHMSIPropertyType lTypePropertyType))
+                            continue;
 
                         try
                         {

@@ -18,6 +18,16 @@ namespace GalnoRix.Tests
             Assert.True(info.FileFound);
             Assert.True(info.InfoFound);
             Assert.Equal(System.Diagnostics.FileVersionInfo.GetVersionInfo(dll).FileVersion, info.FileVersion);
+
+            string text = Path.GetTempFileName();
+            try
+            {
+                var plain = new TCCHVersionInfo(text, false);
+                Assert.True(plain.FileFound);
+                Assert.False(plain.InfoFound);
+            }
+            finally { File.Delete(text); }
+            Assert.False(new TCCHVersionInfo(text, false).FileFound);
         }
 
         [Fact]
@@ -42,6 +52,33 @@ namespace GalnoRix.Tests
             Assert.True(ProcessUtils.MELRILIXRun("/bin/sh -c true", true));
 
             Assert.Throws<Win32Exception>(() => ProcessUtils.MELRILIXRun("/no/such/program.exe /x", true));
+
+            string dir = Path.Combine(Path.GetTempPath(), "galnorix " + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(dir);
+            try
+            {
+                string spaced = Path.Combine(dir, "true.exe");
+                File.Copy("/bin/true", spaced);
+                Assert.True(ProcessUtils.MELRILIXRunWithExitCode(spaced, true, ref exitCode));
+                Assert.Equal(0, exitCode);
+            }
+            finally { Directory.Delete(dir, true); }
+        }
+
+        [Fact]
+        public void ARemovedInstallerPropertyLeavesTheOthers()
+        {
+            string file = Path.Combine(Path.GetTempPath(), "galnorix-" + Guid.NewGuid().ToString("N") + ".dat");
+            ICCHOrganizedSecurity security = new TCCHSystemSecurity();
+            security.Initialize(file);
+            // The constructor reads the Windows version, which fails off Windows.
+            var support = (IWindowsInstallerSupport)System.Runtime.Serialization.FormatterServices.GetUninitializedObject(typeof(TWindowsInstallerSupport));
+            support.AddMSIExtendedProperty(security, "INSTALLDIR", "C:\\Acme", TCCHMSIPropertyType.ptString);
+            support.AddMSIExtendedProperty(security, "OLDPROP", "x", TCCHMSIPropertyType.ptString);
+
+            support.RemoveMSIExtendedProperty(security, "OLDPROP");
+
+            Assert.Equal(" INSTALLDIR=&C:\\Acme&", support.GetMSIExtendedProperties(security));
         }
 
         [Fact]
@@ -95,6 +132,9 @@ namespace GalnoRix.Tests
 
             factory.UnregisterClass(typeof(Registered));
             Assert.Null(factory.CreateInstance(typeof(Registered)));
+
+            factory.RegisterClass(typeof(Registered).AssemblyQualifiedName);
+            Assert.IsType<Registered>(factory.CreateInstance(typeof(Registered)));
         }
     }
 }
