@@ -16,10 +16,12 @@ namespace MITEMEX.Tests
             Assert.Equal("fr", Settings.Default.CultureV2);
             Assert.Equal("fr-CA", LocalizationHelper.GetCurrentCulture().Name);
             Assert.Equal("fr-CA", Thread.CurrentThread.CurrentUICulture.Name);
+            Assert.Equal("Fermer", Localization.TrayMenuResource.menuItemClose);
 
             LocalizationHelper.Flip();
             Assert.Equal("en", Settings.Default.CultureV2);
             Assert.Equal("en-CA", Thread.CurrentThread.CurrentCulture.Name);
+            Assert.Equal("Close", Localization.TrayMenuResource.menuItemClose);
         }
 
         [Fact]

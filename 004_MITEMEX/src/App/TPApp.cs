@@ -59,7 +59,7 @@ namespace MITEMEX.App {
             #region initialize UserID
             UserID = TPApp.Read("UserID", "");
             if (string.IsNullOrEmpty(UserID)) {
-                string userGUID = Guid.Empty.ToString();
+                string userGUID = Guid.NewGuid().ToString();
                 TPApp.Write("UserID", userGUID);
                 UserID = userGUID;
             }

@@ -711,7 +711,8 @@ namespace MITEMEX.ViewModels
             var appProductID = Guid.Empty;
             var appVersion = new Version(0, 0, 0, 0);
             var appViewModel = new AppViewModel(SpecialInstallNameSpace, false);
-            appViewModel.Load(false);
+            // A namespace not registered yet is registered as a store install does.
+            appViewModel.Load(string.IsNullOrEmpty(appViewModel.RegKeyRoot));
             // GetEnv returns "Dev", "Stg", "Qc", "Local" or "Prod", and that value is compared
             // with the app's Environment.
             var appEnvironment = GetEnv(SpecialInstallNameSpace);

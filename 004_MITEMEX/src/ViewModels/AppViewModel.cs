@@ -897,7 +897,8 @@ namespace MITEMEX.ViewModels
                     lFileStream.Flush();
                     lFileStream.Close();
                 }
-                    
+                else
+                    return false;
 
                 fileLocation = lInstallerFilename;
                 InstallationState = AppInstallState.eDownloaded;

@@ -4,6 +4,8 @@ using System.ComponentModel;
 using MITEMEX.App;
 using MITEMEX.ViewModels;
 using System.Security.Principal;
+using System.Diagnostics;
+using System.Windows.Navigation;
 
 namespace MITEMEX.Views
 {
@@ -34,6 +36,13 @@ namespace MITEMEX.Views
             // Closing is always cancelled and the window hidden.
             e.Cancel = true;
             this.Hide();
+        }
+
+        private void Hyperlink_RequestNavigate(object sender, RequestNavigateEventArgs e)
+        {
+            // A window is no navigation host, so the landing page opens in the browser.
+            Process.Start(e.Uri.AbsoluteUri);
+            e.Handled = true;
         }
     }
 }

@@ -3,6 +3,7 @@ using System.Collections.Specialized;
 using System.Diagnostics;
 using System.IO;
 using System.Reflection;
+using System.Linq;
 using System.Threading;
 using System.Windows;
 using System.Windows.Forms;
@@ -207,7 +208,7 @@ namespace MITEMEX.Windows
                 {
                     { @"Version", Assembly.GetExecutingAssembly().GetName().Version.ToString() }
                 };
-                _logger.Log(LogLevel.Fatal, e.ExceptionObject as Exception, Newtonsoft.Json.JsonConvert.SerializeObject(nameValueCollection));
+                _logger.Log(LogLevel.Fatal, e.ExceptionObject as Exception, Newtonsoft.Json.JsonConvert.SerializeObject(nameValueCollection.AllKeys.ToDictionary(k => k, k => nameValueCollection[k])));
             }
         }
 
@@ -238,7 +239,7 @@ namespace MITEMEX.Windows
                 {
                     { @"Version", Assembly.GetExecutingAssembly().GetName().Version.ToString() }
                 };
-                _logger.Log(LogLevel.Fatal, e, Newtonsoft.Json.JsonConvert.SerializeObject(nameValueCollection));
+                _logger.Log(LogLevel.Fatal, e, Newtonsoft.Json.JsonConvert.SerializeObject(nameValueCollection.AllKeys.ToDictionary(k => k, k => nameValueCollection[k])));
             }
         }
 
