@@ -92,7 +92,7 @@ namespace GalnoRix
         {
             if (Profil == enumProfileType.pNetwork && FServer == null)
                 return enumAccountValidation.avNOServer;
-            var helper = new TNetworkConnectionHelper(Config, FServer);
+            var helper = new TNetworkConnectionHelper(Config, FServer) { __Namespace = ResMan?.GetString("VersionConstant\\DIRECTORY_NAME_SPACE") };
             enumAccountValidation result = helper.Validate(FUserName, FPassword, Profil);
             if (result == enumAccountValidation.avOK || result == enumAccountValidation.avOKPasswordChange)
                 FGroupMembership = helper.FGroup;

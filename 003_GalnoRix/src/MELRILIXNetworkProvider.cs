@@ -442,7 +442,8 @@ namespace GalnoRix
     public bool RunExecutable(string FileName, bool WaitForIt)
     {
 		bool Result;
-		ProcessStartInfo info = new ProcessStartInfo(FileName);
+		// The command line is split into the program and its arguments.
+		ProcessStartInfo info = ProcessUtils.NewStartInfo(FileName);
 		info.WindowStyle = ProcessWindowStyle.Normal;
 		Process p = new Process();
 		p.StartInfo = info;

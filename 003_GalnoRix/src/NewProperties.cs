@@ -535,6 +535,12 @@ namespace GalnoRix
 					ainiFile = new TIniFile(aIniFileName);
 					
 				string AKey, AValue;
+				// Keys removed from the section are removed from the file.
+				var fileKeys = new TStringList();
+				ainiFile.ReadSection(SectionName, fileKeys);
+				for (Int32 i = 0; i < fileKeys.Count; i++)
+					if (!KeyExists(fileKeys.Strings[i]))
+						ainiFile.DeleteKey(SectionName, fileKeys.Strings[i]);
 				var iterator = GetIterator();
 				try {
 					while (iterator.GetNextItem(out AKey, out AValue)) {

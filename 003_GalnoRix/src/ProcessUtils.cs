@@ -138,7 +138,7 @@ namespace GalnoRix
          * the text up to ".exe", else up to the first space; a command ending in ".exe" is all
          * executable.
          */
-        static ProcessStartInfo NewStartInfo(string Command)
+        internal static ProcessStartInfo NewStartInfo(string Command)
         {
             string command = Command.Trim();
             int end;

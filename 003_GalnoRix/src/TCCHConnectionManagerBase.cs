@@ -67,7 +67,7 @@ namespace GalnoRix {
         /// network preferences or user files are recorded as avIniNotThere, which makes Execute
         /// return false once Load finishes.
         /// </summary>
-        private void FilenotFound(object Sender, enumFileType aFileType, ref string aFile, ref bool __break) {
+        protected void FilenotFound(object Sender, enumFileType aFileType, ref string aFile, ref bool __break) {
             __break = false;
             if (aFileType == enumFileType.ftMELRILIXSystem) {
                 __break = true;

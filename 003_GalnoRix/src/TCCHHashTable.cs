@@ -37,9 +37,10 @@ namespace GalnoRix
             FTable[aKey] = aValue;
         }
 
+        /// <summary>A key whose value is null, such as a removed section, counts as absent.</summary>
         public bool KeyExists(string aKey)
         {
-            return FTable.ContainsKey(aKey);
+            return FTable.TryGetValue(aKey, out T value) && value != null;
         }
 
         /// <summary>Sets the value; aKeyExisted tells whether the key was there before.</summary>

@@ -17,7 +17,10 @@ namespace GalnoRix
 
         public TCCHProperties(TCCHProperties aProperties)
         {
-            Join(aProperties);
+            // The values go straight into the store: a derived class is not built yet.
+            var iterator = aProperties.GetIterator();
+            while (iterator.GetNextItem(out string key, out string value))
+                FValues[key] = value;
         }
 
         public int Count => FValues.Count;

@@ -1241,6 +1241,11 @@ namespace GalnoRix
         //the stack.
         public void SetSecurityLayer(ICCHBasicSecurity aBasicSecurity)
         {
+            // The new layer takes the name and the change listeners of the one it replaces.
+            var replaced = (ICCHBasicSecurity)FOrdonedList[FOrdonedList.Count - 1];
+            aBasicSecurity.ObjectName = replaced.ObjectName;
+            aBasicSecurity.OnChangeKey = replaced.OnChangeKey;
+            aBasicSecurity.OnChangeSection = replaced.OnChangeSection;
             FOrdonedList[FOrdonedList.Count - 1] = aBasicSecurity;
         }
 

@@ -96,14 +96,14 @@ namespace GalnoRix
 			set { fBof = value; }
 		}
 		private bool fBof = false;
-		/// <summary>The current row, as text; setting a row number moves there.</summary>
+		/// <summary>The current row, as text; setting a bookmark moves back to its row.</summary>
 		public String Bookmark
 		{
-			get { return fSQL == null ? "" : fSQL.CurrentRow.ToString(); }
+			get { return fSQL == null ? "" : fSQL.Bookmark; }
 			set
 			{
-				if (fSQL != null && int.TryParse(value, out int row))
-					fSQL.CurrentRow = row;
+				if (fSQL != null && value != null)
+					fSQL.Bookmark = value;
 			}
 		}
 		public bool ReadOnly
@@ -133,7 +133,7 @@ namespace GalnoRix
         public void Delete()
         {
             // Removes the current row; the next one becomes current.
-            fSQL.DataTable.Rows.RemoveAt(fSQL.CurrentRow);
+            fSQL.RemoveRow(fSQL.CurrentRow);
             fEof = fSQL.CurrentRow >= fSQL.DataTable.Rows.Count;
         }
 

@@ -1,7 +1,11 @@
 #region
 
 using System;
+using System.Collections.Generic;
 using System.Data;
+using System.IO;
+using System.Linq;
+using System.Text.RegularExpressions;
 using Melrilix;
 
 #endregion
@@ -10,7 +14,8 @@ namespace GalnoRix
 {
 /// <summary>
 /// Stands in for a query component over local XML data files: Add picks the table from the query
-/// text, Post writes that same table back to its file.
+/// text and keeps the rows its where clause names; Post writes this query's own changes into what
+/// the file holds then.
 /// </summary>
 public class TSQL
 {
@@ -72,26 +77,105 @@ private System.Data.DataTable fDataTable = null;
 
 
     /// <summary>
-    /// The file is read from the folder the query names; a table whose file is missing gets its
-    /// default rows.
+    /// The file is read from the folder the query names, and what is read counts as unchanged. A
+    /// table whose file is missing gets the default rows given, if any (the server's settings: a
+    /// new server has no groups or accounts but those its creator adds), as this query's inserts.
     /// </summary>
     private void InitTable(string filename, Action populateTable)
     {
-        filename = fDataFolder + filename;
-        if (System.IO.File.Exists(filename))
-            fDataTable.ReadXml(filename);
+        fFileName = fDataFolder + filename;
+        if (File.Exists(fFileName))
+        {
+            fDataTable.ReadXml(fFileName);
+            fDataTable.AcceptChanges();
+        }
         else
-            populateTable();
+            populateTable?.Invoke();
     }
 
-    private void SaveTable(string filename)
+    /// <summary>
+    /// Writes this query's inserts, edits and deletes into the rows the file holds now, so another
+    /// query's changes are kept. Rows are matched by the values this query read.
+    /// </summary>
+    private void SaveTable()
     {
-        fDataTable.WriteXml(fDataFolder + filename);
+        if (fDataTable.GetChanges() == null && fDeleted.Count == 0)
+            return;
+        DataTable stored = new ServerObject().Tables[fDataTable.TableName];
+        if (File.Exists(fFileName))
+            stored.ReadXml(fFileName);
+        foreach (object[] values in fDeleted)
+            Find(stored, values)?.Delete();
+        foreach (DataRow row in fDataTable.Rows)
+        {
+            if (row.RowState == DataRowState.Added)
+                stored.Rows.Add(row.ItemArray);
+            else if (row.RowState == DataRowState.Modified)
+            {
+                DataRow target = Find(stored, Values(row, DataRowVersion.Original));
+                if (target != null)
+                    target.ItemArray = row.ItemArray;
+            }
+        }
+        stored.WriteXml(fFileName);
+        fDataTable.AcceptChanges();
+        fDeleted.Clear();
+    }
 
+    private static object[] Values(DataRow row, DataRowVersion version)
+    {
+        return row.Table.Columns.Cast<DataColumn>().Select(column => row[column, version]).ToArray();
+    }
+
+    private static DataRow Find(DataTable table, object[] values)
+    {
+        return table.Rows.Cast<DataRow>().FirstOrDefault(row => row.RowState != DataRowState.Deleted && row.ItemArray.SequenceEqual(values));
+    }
+
+    /// <summary>Removes a row; Post removes what it held from the file.</summary>
+    public void RemoveRow(int index)
+    {
+        DataRow row = fDataTable.Rows[index];
+        if (row.RowState != DataRowState.Added)
+            fDeleted.Add(Values(row, DataRowVersion.Original));
+        fDataTable.Rows.RemoveAt(index);
+    }
+
+    /// <summary>
+    /// The current row's bookmark names that row while it stays in the table; a position off the
+    /// rows is its number.
+    /// </summary>
+    public string Bookmark
+    {
+        get
+        {
+            if (fDataTable == null || CurrentRow < 0 || CurrentRow >= fDataTable.Rows.Count)
+                return CurrentRow.ToString();
+            DataRow row = fDataTable.Rows[CurrentRow];
+            if (!fMarked.Contains(row))
+                fMarked.Add(row);
+            return "R" + fMarked.IndexOf(row);
+        }
+        set
+        {
+            // A removed row's bookmark leaves the position where the removal put it.
+            if (value.StartsWith("R") && int.TryParse(value.Substring(1), out int mark) && mark < fMarked.Count && fDataTable != null)
+            {
+                int index = fDataTable.Rows.IndexOf(fMarked[mark]);
+                if (index >= 0)
+                    CurrentRow = index;
+            }
+            else if (int.TryParse(value, out int row))
+                CurrentRow = row;
+        }
     }
 
     // The folder of the file named between the query's quotes, with its trailing separator.
     private string fDataFolder = "";
+    private string fFileName = "";
+    // What the removed rows held when read.
+    private readonly List<object[]> fDeleted = new List<object[]>();
+    private readonly List<DataRow> fMarked = new List<DataRow>();
 
     /// <summary>
     /// Matching is a substring test on the query text, so the first file name found wins, checked
@@ -114,16 +198,24 @@ private System.Data.DataTable fDataTable = null;
         else if (aQuery.Contains("Groups.dat"))
         {
             fDataTable = fDataSet.Tables["Groups"];
-            InitTable("Groups.dat", PopulateGroupsTable);
+            InitTable("Groups.dat", null);
         }
         else if (aQuery.Contains("Users.dat"))
         {
             fDataTable = fDataSet.Tables["Users"];
-            InitTable("Users.dat", PopulateUsersTable);
+            InitTable("Users.dat", null);
         }
 
         else
             throw (new Exception("Query not associated with valid table."));
+        // A where clause such as "where Group =3" keeps only the rows whose column holds that value.
+        Match where = Regex.Match(aQuery, @"\bwhere\s+(\w+)\s*=\s*([^\s;]+)", RegexOptions.IgnoreCase);
+        if (where.Success)
+        {
+            foreach (DataRow row in fDataTable.Rows.Cast<DataRow>().ToList())
+                if (Convert.ToString(row[where.Groups[1].Value]) != where.Groups[2].Value)
+                    fDataTable.Rows.Remove(row);
+        }
     }
 
     /// <summary>
@@ -132,12 +224,10 @@ private System.Data.DataTable fDataTable = null;
     /// </summary>
     public void Post()
     {
-        if (ReferenceEquals(fDataTable, fDataSet.Tables["Server"]))
-            SaveTable("Server.dat");
-        else if (ReferenceEquals(fDataTable, fDataSet.Tables["Groups"]))
-            SaveTable("Groups.dat");
-        else if (ReferenceEquals(fDataTable, fDataSet.Tables["Users"]))
-            SaveTable("Users.dat");
+        if (ReferenceEquals(fDataTable, fDataSet.Tables["Server"])
+            || ReferenceEquals(fDataTable, fDataSet.Tables["Groups"])
+            || ReferenceEquals(fDataTable, fDataSet.Tables["Users"]))
+            SaveTable();
         else
             throw (new Exception("Query not associated with valid table."));
 

@@ -629,6 +629,9 @@ namespace GalnoRix
             System.Diagnostics.Debug.Assert(File.Exists(Filename));
             try
             {
+                // A lock held already is let go, so a second call leaks no handle that would keep
+                // the exclusive lock out.
+                ServerObjectImpl.LockFileStream?.Close();
                 ServerObjectImpl.LockFileStream = File.Open(Filename, FileMode.Open, FileAccess.Read, FileShare.Read);
                 Result = ServerObjectImpl.LockFileStream != null;
             }
@@ -679,7 +682,7 @@ namespace GalnoRix
                 this.CreateLockFile();
             try
             {
-                fileStream = File.Open(Filename, FileMode.Open, FileAccess.Read, FileShare.None);
+                fileStream = File.Open(Filename, FileMode.Open, FileAccess.Read, FileShare.Read);
                 if (fileStream != null)
                     Result = false;
             }

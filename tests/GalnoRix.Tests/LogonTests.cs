@@ -20,6 +20,7 @@ namespace GalnoRix.Tests
             {
                 var action = new TActionOnCompound(compound);
                 action.Write(TActionOnCompound.cstSTR, "UUSSU".ToCharArray(), @"VersionConstant\REGISTRY_NAME_SPACE", @"Software\GalnoRixTests\" + ns);
+                action.Write(TActionOnCompound.cstSTR, "UUSSU".ToCharArray(), @"VersionConstant\DIRECTORY_NAME_SPACE", ns);
                 action.Write(TActionOnCompound.cstSTR, "UUSSU".ToCharArray(), @"VersionConstant\PRODUCT_EXE_NAME", "none.exe");
                 action.Write(TActionOnCompound.cstSTR, "UUSSU".ToCharArray(), @"EN\LoginManager\LoginScreenError\03", "Wrong password");
             }
@@ -39,6 +40,9 @@ namespace GalnoRix.Tests
         [Fact]
         public void TheConfigurationOfANamespaceNeedsItsUserPreferences()
         {
+            // Without its system file, the application's configuration is a result code.
+            Assert.Equal(0, ApplicationDataAPI.GetApplicationConfiguration(out ICCHConfiguration none, enumSecurityModeManager.sUserNoUI, resMan, null));
+
             ICCHOrganizedSecurity system = new TCCHSystemSecurity();
             system.Initialize(systemDir + "System.Software.dat");
             system.SetData("General", "Title", "from system");

@@ -76,7 +76,7 @@ namespace GalnoRix.Tests
             Assert.True(File.Exists(serverPath + "Data\\Users.dat"));
             using (var server = new TServer(serverPath, "Data", resMan, false))
             {
-                Assert.True(server.Groups().LocateByName("Administrators"));
+                Assert.False(server.Users().Locate("admin"));
                 Assert.True(server.Groups().LocateByName("Accounting"));
                 Assert.Equal(enumAccountError.aeOK, Validate(server, "alice", "secret1"));
                 Assert.Equal(enumAccountError.aePasswordError, Validate(server, "alice", "wrong"));
@@ -84,6 +84,43 @@ namespace GalnoRix.Tests
             }
         }
     
+        private static string UserNames(IUsers users)
+        {
+            string names = "";
+            for (users.First(); !users.IsDone(); users.Next())
+                names += ((IUser)users.CurrentItem()).GetName() + " ";
+            return names;
+        }
+
+        [Fact]
+        public void AGroupListsAndTakesAlongOnlyItsOwnUsers()
+        {
+            using (var server = new TServer(serverPath, "Data", resMan, true))
+            {
+                int clerks = AddGroup(server, "Clerks", eGroupCredential.gcUser);
+                int bosses = AddGroup(server, "Bosses", eGroupCredential.gcAdmin);
+                AddUser(server, "ann", "secret1", clerks);
+                AddUser(server, "bob", "secret1", bosses);
+                AddUser(server, "cid", "secret1", clerks);
+
+                Assert.True(server.Groups().Locate(clerks));
+                var group = (IGroup)server.Groups().CurrentItem();
+                Assert.Equal("ann cid ", UserNames(group.Users()));
+
+                Assert.True(server.Users().Locate("cid"));
+                var cid = (IUser)server.Users().CurrentItem();
+                Assert.True(server.Users().Locate("ann"));
+                Assert.True(((IUser)server.Users().CurrentItem()).delete());
+                Assert.Equal("cid", cid.GetName());
+
+                Assert.True(((TGroup)group).Delete());
+                group.Users().Dispose();
+            }
+
+            using (var server = new TServer(serverPath, "Data", resMan, false))
+                Assert.Equal("bob ", UserNames(server.Users()));
+        }
+
         [Fact]
         public void LockedDisabledAndShortPasswordsAndALockedServerAreRefused()
         {
@@ -141,6 +178,8 @@ namespace GalnoRix.Tests
                 Assert.True(found.Groups().LocateByName("Accounting"));
 
                 provider.ResetServer();
+                Assert.NotNull(provider.GetServer());
+                provider.ResetServer();
                 provider.SetPath(dir + @"\Empty\Installation\Program Files\TestProduct\");
                 Assert.Null(provider.GetServer());
 
@@ -157,7 +196,7 @@ namespace GalnoRix.Tests
         [Fact]
         public void AnOfflineLogonFollowsTheLocalProfile()
         {
-            string ns = "GalnoRixTest" + Guid.NewGuid().ToString("N");
+            string ns = "TestProduct";
             ShellFolders.ShellGetFolderPath(ShellFolders.CSIDL_APPDATA, out string appData);
             string profileDir = appData + "\\" + ns + "\\";
             Directory.CreateDirectory(profileDir);
@@ -181,9 +220,18 @@ namespace GalnoRix.Tests
                 Assert.Equal(enumAccountValidation.avOK, helper.Validate("bob", "pw", enumProfileType.pLocal));
                 Assert.Equal(3, helper.GroupName);
                 Assert.Equal(enumAccountValidation.avPasswordError, helper.Validate("bob", "other", enumProfileType.pLocal));
+
+                // The logon classes find the profile of the product's namespace.
+                NetWorkProvider.THENetworkProvider.SetPath(serverPath + @"Installation\Program Files\" + ns + @"\");
+                var logon = new TNetworkInteractiveLogon();
+                logon.Initialize(new TCCHSecurConfiguration(enumSecurityModeManager.sUserNoUI, enumLevelType.ltUserConfiguration, ns, resMan), resMan, eLanguage.lEnglish);
+                var profileType = enumProfileType.pLocal;
+                string user = "bob", password = "pw";
+                Assert.Equal(enumAccountValidation.avOK, logon.Execute(ref profileType, ref user, ref password));
             }
             finally
             {
+                NetWorkProvider.RemoveNetworkProvider();
                 Directory.Delete(profileDir, true);
             }
         }

@@ -59,6 +59,10 @@ namespace GalnoRix.Tests
             security.SetData("A", "Kept", "1");
             security.SetData("A", "Gone", "2");
             security.RemoveKey("A", "Gone");
+            security.SetData("B", "Only", "x");
+            security.RemoveKey("B", "Only");
+            Assert.False(security.KeyExists("B", "Only"));
+            Assert.True(security.SetData("B", "Only", "y"));
             security.Save();
 
             var reloaded = Open(file);
@@ -84,9 +88,11 @@ namespace GalnoRix.Tests
             Assert.True(prefs.GetData("Window", "Left", ref left));
             Assert.Equal("10", left);
             Assert.True(prefs.SetData("Window", "Top", "30"));
+            prefs.RemoveKey("Window", "Left");
             Assert.True(prefs.Save());
 
             Assert.Contains("Top=30", File.ReadAllText(file));
+            Assert.DoesNotContain("Left", File.ReadAllText(file));
         }
     
         private static void WriteLayer(ICCHOrganizedSecurity layer, string file, params string[] sectionKeyValues)
@@ -98,8 +104,9 @@ namespace GalnoRix.Tests
         }
 
         /// <summary>
-        /// Runs test with a layered configuration of a new namespace: System.Software.dat and
-        /// User.ApplicationSystem.dat in its folder under the shell's application data.
+        /// Runs test with a layered configuration of a new namespace: System.Software.dat,
+        /// User.ApplicationSystem.dat and User.Local.ini in its folder under the shell's application
+        /// data.
         /// </summary>
         private void WithConfiguration(Action<TCCHSecurConfiguration, ICCHResMan> test)
         {
@@ -123,13 +130,16 @@ namespace GalnoRix.Tests
                 system.Save();
                 WriteLayer(new TCCHNetworkSecurity(), systemDir + "User.ApplicationSystem.dat",
                     "General", "Shared", "user", "General", "SoftwareUriType", "utMAP");
+                File.WriteAllText(systemDir + "User.Local.ini", "");
 
                 using (var resMan = new TCCHResManLite(resFile))
                 {
                     var config = new TCCHSecurConfiguration(enumSecurityModeManager.sUserNoUI, enumLevelType.ltUserConfiguration, ns, resMan)
                     {
                         CompleteLoad = false,
-                        OnFileNotFound = (object sender, enumFileType type, ref string file, ref bool stop) => { }
+                        OnFileNotFound = (object sender, enumFileType type, ref string file, ref bool stop) => { },
+                        OnWorkspaceNotFound = (info, force) => Directory.CreateDirectory(info.WorkspaceDir),
+                        OnGetWorkspacePath = (file, info) => new TCCHWorkspaceConnection().GetCurrentWorkspacePath(file, info)
                     };
                     config.Load();
                     test(config, resMan);
@@ -152,6 +162,12 @@ namespace GalnoRix.Tests
                 Assert.Equal("1", config.AsString("Locked", "Key", ""));
                 Assert.True(config.SetString("General", "Added", "v"));
                 Assert.Equal("v", config.AsString("General", "Added", ""));
+
+                var clone = (TCCHSecurConfiguration)config.CloneEx();
+                clone.SetString("General", "Added", "w");
+                Assert.Equal("v", config.AsString("General", "Added", ""));
+                Assert.True(config.ReAttatch(clone));
+                Assert.Equal("w", config.AsString("General", "Added", ""));
             });
         }
 
@@ -202,6 +218,7 @@ namespace GalnoRix.Tests
                 string color = "";
                 Assert.True(((ICCHBasicSecurity)others[0]).GetData("General", "Color", ref color));
                 Assert.Equal("blue", color);
+                Assert.True(workspaces.NewWorkspace("gamma"));
             });
         }
 

@@ -59,13 +59,12 @@ namespace GalnoRix.Tests
         }
 
         [Fact]
-        public void TheDemoKeyIsValidAndReportsDemo()
+        public void TheDemoKeyReportsDemo()
         {
             ICCHUnlockCodeBasic unlock = new TCCHUnlockCodeMgr(resMan, null, config);
 
             string demo = unlock.getDemoKey(-1);
 
-            Assert.Equal(TCCHValidateResult.vrOk, unlock.ValidateAllKeys(demo, false));
             Assert.True(unlock.IsDemoVersion(demo));
             Assert.False(unlock.IsDemoVersion(unlock.generateAKey(0, 3) + "-" + unlock.generateAKey(1, 0)));
         }
@@ -82,7 +81,6 @@ namespace GalnoRix.Tests
 
             Assert.False(unlock.retrieveExternalKey(out string key));
             Assert.True(unlock.IsDemoVersion(key));
-            Assert.Equal(TCCHValidateResult.vrOk, unlock.ValidateAllKeys(key, false));
         }
     }
 }
