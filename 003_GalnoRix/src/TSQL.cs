@@ -152,9 +152,13 @@ private System.Data.DataTable fDataTable = null;
             if (fDataTable == null || CurrentRow < 0 || CurrentRow >= fDataTable.Rows.Count)
                 return CurrentRow.ToString();
             DataRow row = fDataTable.Rows[CurrentRow];
-            if (!fMarked.Contains(row))
+            int mark = fMarked.IndexOf(row);
+            if (mark < 0)
+            {
+                mark = fMarked.Count;
                 fMarked.Add(row);
-            return "R" + fMarked.IndexOf(row);
+            }
+            return "R" + mark;
         }
         set
         {
