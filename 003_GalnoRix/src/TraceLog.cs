@@ -620,7 +620,7 @@ namespace GalnoRix
                         {
                             if (sl.Count > 1)
                             {
-                                AValue = sl[1];
+                                AValue = CommandLineArgs[i].Substring(1, Math.Min(CommandLineArgs[i].Length - 1, 4096)).Split(new[] { '=' }, 2)[1];
                             }
                             return result;
                         }

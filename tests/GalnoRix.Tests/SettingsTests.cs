@@ -241,6 +241,13 @@ namespace GalnoRix.Tests
                 TraceLog.CloseTraceLogFile();
                 Assert.Contains("second session", File.ReadAllText(Path.Combine(dir, "Test-TraceLog.txt")));
                 Assert.Equal(first, File.ReadAllText(TraceLog.GetLogFullPath(TraceLog.FBaseLogFileNameBak)));
+
+                string[] args = TraceLog.CommandLineArgs;
+                TraceLog.CommandLineArgs = new[] { "prog", "/TraceLogFolder=" + dir + "/logs=cmd" };
+                string value = "";
+                Assert.True(TraceLog.GetCmdLineValue("tracelogfolder", ref value));
+                TraceLog.CommandLineArgs = args;
+                Assert.Equal(dir + "/logs=cmd", value);
             }
             finally
             {

@@ -136,8 +136,9 @@ namespace MITEMEX.ViewModels
                     InstallingStep = AppStoreEntryViewModelResource.InstallingStep_downloading;
                     IsInstalling = true;
                     break;
-                // Uninstalling and uninstalled both show the installing step and keep the entry
-                // busy.
+                // Installing, uninstalling and uninstalled show the installing step and keep the
+                // entry busy.
+                case AppInstallState.eInstalling:
                 case AppInstallState.eUnInstalling:
                 case AppInstallState.eUnInstalled:
                     IsInstalled = false;
