@@ -11,6 +11,11 @@ namespace GalnoRix
     {
 		private Stream fStream;
 
+		public AsciiWriter(Stream stream)
+        {
+			this.fStream = stream;
+		}
+
 		/**
 		  * Copy bytes from Buffer to InternalStream.
 		  **/

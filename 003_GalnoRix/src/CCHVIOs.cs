@@ -1264,9 +1264,13 @@ namespace GalnoRix
             {
               // On a mismatch after a partial match, the characters matched so far were real data.
               // They are written back to the result before the current character.
+              // The current character may itself start the delimiter.
               sb.Append(Delimiter.Substring(0, j));
-              sb.Append(ch);
               j = 0;
+              if (ch == Delimiter[0])
+                j = 1;
+              else
+                sb.Append(ch);
             }
           }
         } while (j < dLength);

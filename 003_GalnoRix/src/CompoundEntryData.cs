@@ -320,7 +320,7 @@ namespace GalnoRix
             result = 0;
             if (aFramedData.FNameIndex > -1 && aFramedData.FListOfBlockIndex > -1)
             {
-                result = aFramedData.FListOfBlockIndex - aFramedData.FAttributeSetIndex;
+                result = aFramedData.FListOfBlockIndex - aFramedData.FNameIndex;
                 result += 2 + aFramedData.FListOfBlockCount * 8;
             }
             return result;

@@ -49,8 +49,7 @@ namespace GalnoRix {
           else {
             if (FCapacity == 0)
               FMemory = new MemoryStream((int)value);
-            else
-              FMemory.SetLength(value);
+            FMemory.SetLength(value);
             if (FMemory == null)
               throw new EStreamError(
                 "Out of memory while expanding memory stream");

@@ -207,15 +207,15 @@ namespace GalnoRix
          uint LastReadCount = 0;
          uint ThisReadCount = 0;
 
-         // Stops on the first short host read, once Count is reached, or when the position lies
-         // past the last used segment.
-         while (LastReadCount == ThisReadCount && (Result < Count && SyncHostVIOs()))
+         // Stops on the first short host read, once Count is reached, at Size, or when the
+         // position lies past the last used segment.
+         while (LastReadCount == ThisReadCount && (Result < Count && FLogPos < FSize && SyncHostVIOs()))
             {
-            // Each host call is clipped to the end of the current segment, so one read never runs
-            // across a segment boundary. With the segment ending at logical 100, FLogPos 90 and
+            // Each host call is clipped to the end of the current segment and to Size, so one read
+            // never runs across a segment boundary. With the segment ending at logical 100, FLogPos 90 and
             // Count 50, the first call reads 10 and the next pass moves on to the following
             // segment.
-            ThisReadCount = (uint)Math.Max(0L, Math.Min((long)CurSegmentLogStop - (long)FLogPos, (long)(Count - Result)));
+            ThisReadCount = (uint)Math.Max(0L, Math.Min(Math.Min((long)CurSegmentLogStop, FSize) - (long)FLogPos, (long)(Count - Result)));
             LastReadCount = (uint)Math.Max(0, FHostVIOs.Read(Buffer, Offset + Result, Convert.ToInt32(ThisReadCount)));
             Result = Math.Min(int.MaxValue, Result + (int)LastReadCount);
             FLogPos = (uint)Math.Min(uint.MaxValue, FLogPos + LastReadCount);

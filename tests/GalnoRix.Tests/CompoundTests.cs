@@ -87,6 +87,7 @@ namespace GalnoRix.Tests
                 Assert.True(action.Write(TActionOnCompound.cstSTR, "UUSSU".ToCharArray(), @"Res\Short", "inline"));
                 Assert.True(action.Write(TActionOnCompound.cstSTR, "CCBBU".ToCharArray(), @"Res\Long", new string('y', 100)));
                 Assert.True(action.Write(TActionOnCompound.cstSTR, "UUBBE".ToCharArray(), @"Res\Hidden", "secret"));
+                Assert.True(action.Write(TActionOnCompound.cstSTR, "UUBBU".ToCharArray(), @"Res\EndsInCr", new string('v', 50) + "\r"));
                 Assert.True(action.Write(TActionOnCompound.cstINT, "UUSSU".ToCharArray(), @"Res\Int", 42));
                 Assert.True(action.Write(TActionOnCompound.cstDEC, "UUBBU".ToCharArray(), @"Res\Dec", 2.5));
                 Assert.True(action.Write(TActionOnCompound.cstBOOL, "UUSSU".ToCharArray(), @"Res\Bool", "TRUE"));
@@ -100,6 +101,7 @@ namespace GalnoRix.Tests
                 Assert.Equal("inline", resMan.GetString(@"Res\Short"));
                 Assert.Equal(new string('y', 100), resMan.GetString(@"Res\Long"));
                 Assert.Equal("secret", resMan.GetString(@"Res\Hidden"));
+                Assert.Equal(new string('v', 50) + "\r", resMan.GetString(@"Res\EndsInCr"));
                 Assert.Equal(42, resMan.GetInt(@"Res\Int"));
                 Assert.Equal(2.5, resMan.GetDec(@"Res\Dec"));
                 Assert.True(resMan.GetBool(@"Res\Bool"));
@@ -203,6 +205,12 @@ namespace GalnoRix.Tests
             {
                 compound.Vios["b"] = Text(new string('b', 20));
                 compound.Entries[@"Dst\copy"] = compound[@"S\v"];
+                compound.Vios["c"] = Text(new string('c', 3000));
+                TCCHVIOs shrunk = ((ICompoundStream)compound["c"]).Open(TFileMode.fmOpenReadWrite);
+                shrunk.Size = 10;
+                shrunk.Position = 4;
+                Assert.Equal(6, shrunk.Read(new byte[100], 0, 100));
+                ((IDisposable)shrunk).Dispose();
             }
 
             using (var compound = new TCompound(FileName, TFileMode.fmOpenRead))
