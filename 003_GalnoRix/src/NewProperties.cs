@@ -59,7 +59,7 @@ namespace GalnoRix
 			
 			#region try
 			try {
-				do
+				while (aStream.Position < aStream.Size)
 				{
 					String keyNam, keyVal;
 				
@@ -87,7 +87,7 @@ namespace GalnoRix
 						break;
 					}
 
-				} while (aStream.Position < aStream.Size);
+				}
 			}
 			#endregion try
 			#region catch
@@ -123,7 +123,7 @@ namespace GalnoRix
 						ALine = aReader.ReadLine();
 
 						// Blank lines are skipped. continue jumps to the loop test, so reading
-						// stops at the end of the stream.
+						// stops when the reader has no more lines.
 						if (ALine.Trim() == "")
 							continue;
 
@@ -148,7 +148,7 @@ namespace GalnoRix
 	  					throw aException;
 					return aResult;
 				}
-			} while (aStream.Position < aStream.Length);
+			} while (!aReader.EndOfStream);
 
 			aStringList = null;
 

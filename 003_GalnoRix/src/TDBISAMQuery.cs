@@ -120,6 +120,9 @@ namespace GalnoRix
 
         public void Cancel()
         {
+            // Drops the current row's changes since it was read or last posted.
+            if (fSQL.CurrentRow >= 0 && fSQL.CurrentRow < fSQL.DataTable.Rows.Count)
+                fSQL.DataTable.Rows[fSQL.CurrentRow].RejectChanges();
         }
 
 		public void Close()

@@ -249,6 +249,7 @@ namespace GalnoRix
 					{
 						Users().Insert();
 						User = (IUser)Users().CurrentItem();
+						User.Edit();
 						User.SetGroup(GetID());
 						User.SetName(user.GetName());
 						User.SetFirst_Name(user.GetFisrt_Name());

@@ -84,13 +84,16 @@ private System.Data.DataTable fDataTable = null;
     private void InitTable(string filename, Action populateTable)
     {
         fFileName = fDataFolder + filename;
-        if (File.Exists(fFileName))
+        lock (FileLock)
         {
-            fDataTable.ReadXml(fFileName);
-            fDataTable.AcceptChanges();
+            if (File.Exists(fFileName))
+            {
+                fDataTable.ReadXml(fFileName);
+                fDataTable.AcceptChanges();
+            }
+            else
+                populateTable?.Invoke();
         }
-        else
-            populateTable?.Invoke();
     }
 
     /// <summary>
@@ -102,22 +105,26 @@ private System.Data.DataTable fDataTable = null;
         if (fDataTable.GetChanges() == null && fDeleted.Count == 0)
             return;
         DataTable stored = new ServerObject().Tables[fDataTable.TableName];
-        if (File.Exists(fFileName))
-            stored.ReadXml(fFileName);
-        foreach (object[] values in fDeleted)
-            Find(stored, values)?.Delete();
-        foreach (DataRow row in fDataTable.Rows)
+        // A query released by the finalizer writes back on its own thread.
+        lock (FileLock)
         {
-            if (row.RowState == DataRowState.Added)
-                stored.Rows.Add(row.ItemArray);
-            else if (row.RowState == DataRowState.Modified)
+            if (File.Exists(fFileName))
+                stored.ReadXml(fFileName);
+            foreach (object[] values in fDeleted)
+                Find(stored, values)?.Delete();
+            foreach (DataRow row in fDataTable.Rows)
             {
-                DataRow target = Find(stored, Values(row, DataRowVersion.Original));
-                if (target != null)
-                    target.ItemArray = row.ItemArray;
+                if (row.RowState == DataRowState.Added)
+                    stored.Rows.Add(row.ItemArray);
+                else if (row.RowState == DataRowState.Modified)
+                {
+                    DataRow target = Find(stored, Values(row, DataRowVersion.Original));
+                    if (target != null)
+                        target.ItemArray = row.ItemArray;
+                }
             }
+            stored.WriteXml(fFileName);
         }
-        stored.WriteXml(fFileName);
         fDataTable.AcceptChanges();
         fDeleted.Clear();
     }
@@ -180,6 +187,8 @@ private System.Data.DataTable fDataTable = null;
     // What the removed rows held when read.
     private readonly List<object[]> fDeleted = new List<object[]>();
     private readonly List<DataRow> fMarked = new List<DataRow>();
+    // One query at a time reads or writes the data files.
+    private static readonly object FileLock = new object();
 
     /// <summary>
     /// Matching is a substring test on the query text, so the first file name found wins, checked

@@ -41,7 +41,6 @@ namespace GalnoRix
           while (Table.Eof == false)
           {
             Table.Delete();
-            Table.Next();
           }
         }
         catch(System.Exception e)

@@ -71,12 +71,23 @@ namespace GalnoRix.Tests
             {
                 int group = AddGroup(server, "Accounting", eGroupCredential.gcUser);
                 AddUser(server, "alice", "secret1", group);
+                var alice = (IUser)server.Users().CurrentItem();
+                alice.Edit();
+                alice.SetEmail("typo@example");
+                alice.Cancel();
+                Assert.NotEqual("typo@example", alice.GetEmail());
+                server.Edit();
+                server.SetName("Renamed");
+                server.Cancel();
             }
 
             Assert.True(File.Exists(serverPath + "Data\\Users.dat"));
             using (var server = new TServer(serverPath, "Data", resMan, false))
             {
                 Assert.False(server.Users().Locate("admin"));
+                Assert.NotEqual("Renamed", server.GetName());
+                Assert.True(server.Users().Locate("alice"));
+                Assert.NotEqual("typo@example", ((IUser)server.Users().CurrentItem()).GetEmail());
                 Assert.True(server.Groups().LocateByName("Accounting"));
                 Assert.Equal(enumAccountError.aeOK, Validate(server, "alice", "secret1"));
                 Assert.Equal(enumAccountError.aePasswordError, Validate(server, "alice", "wrong"));
@@ -99,9 +110,12 @@ namespace GalnoRix.Tests
             {
                 int clerks = AddGroup(server, "Clerks", eGroupCredential.gcUser);
                 int bosses = AddGroup(server, "Bosses", eGroupCredential.gcAdmin);
+                int temps = AddGroup(server, "Temps", eGroupCredential.gcUser);
                 AddUser(server, "ann", "secret1", clerks);
                 AddUser(server, "bob", "secret1", bosses);
                 AddUser(server, "cid", "secret1", clerks);
+                AddUser(server, "tia", "secret1", temps);
+                AddUser(server, "tom", "secret1", temps);
 
                 Assert.True(server.Groups().Locate(clerks));
                 var group = (IGroup)server.Groups().CurrentItem();
@@ -115,6 +129,11 @@ namespace GalnoRix.Tests
 
                 Assert.True(((TGroup)group).Delete());
                 group.Users().Dispose();
+
+                Assert.True(server.Groups().Locate(temps));
+                IUsers tempUsers = ((IGroup)server.Groups().CurrentItem()).Users();
+                Assert.True(tempUsers.delete());
+                tempUsers.Dispose();
             }
 
             using (var server = new TServer(serverPath, "Data", resMan, false))

@@ -73,6 +73,16 @@ namespace GalnoRix.Tests
 
             var missing = Open(Path.Combine(dir, "none.dat"));
             Assert.False(missing.GetData("A", "Kept", ref value));
+
+            var list = new TCCHPropertiesList();
+            list.AddSection("A").SetString("k1", "v1");
+            list.AddSection("B").SetString("k2", "v2");
+            list.AddSection("Empty");
+            var stream = new TCCHMemoryStream();
+            list.SaveToStream(stream);
+            var back = new TCCHPropertiesList();
+            Assert.True(back.LoadFromStream(stream));
+            Assert.True(back.SectionExist("Empty"));
         }
 
         [Fact]
