@@ -1263,8 +1263,8 @@ namespace GalnoRix
             else
             {
               // On a mismatch after a partial match, the characters matched so far were real data.
-              // They are written back to the result before the current character.
-              // The current character may itself start the delimiter.
+              // They are written back to the result; the current character follows them, unless it
+              // starts the delimiter again.
               sb.Append(Delimiter.Substring(0, j));
               j = 0;
               if (ch == Delimiter[0])

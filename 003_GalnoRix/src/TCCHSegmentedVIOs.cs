@@ -212,8 +212,8 @@ namespace GalnoRix
          while (LastReadCount == ThisReadCount && (Result < Count && FLogPos < FSize && SyncHostVIOs()))
             {
             // Each host call is clipped to the end of the current segment and to Size, so one read
-            // never runs across a segment boundary. With the segment ending at logical 100, FLogPos 90 and
-            // Count 50, the first call reads 10 and the next pass moves on to the following
+            // never runs across a segment boundary. With the segment ending at logical 100, FLogPos
+            // 90 and Count 50, the first call reads 10 and the next pass moves on to the following
             // segment.
             ThisReadCount = (uint)Math.Max(0L, Math.Min(Math.Min((long)CurSegmentLogStop, FSize) - (long)FLogPos, (long)(Count - Result)));
             LastReadCount = (uint)Math.Max(0, FHostVIOs.Read(Buffer, Offset + Result, Convert.ToInt32(ThisReadCount)));

@@ -612,7 +612,8 @@ namespace GalnoRix
                 if (CommandLineArgs[i].Length > 0 && ((CommandLineArgs[i][0] == '/') || (CommandLineArgs[i][0] == '-')))
                 {
                     // Only the first 4096 characters after the prefix are tokenized.
-                    TStringList sl = MELRILIXStrUtils.StrTokenize(CommandLineArgs[i].Substring(1, Math.Min(CommandLineArgs[i].Length - 1, 4096)), '=');
+                    string arg = CommandLineArgs[i].Substring(1, Math.Min(CommandLineArgs[i].Length - 1, 4096));
+                    TStringList sl = MELRILIXStrUtils.StrTokenize(arg, '=');
                     try
                     {
                         result = (sl.Count > 0) && (AKey.ToLower().CompareTo(sl[0].ToLower()) == 0);
@@ -620,7 +621,7 @@ namespace GalnoRix
                         {
                             if (sl.Count > 1)
                             {
-                                AValue = CommandLineArgs[i].Substring(1, Math.Min(CommandLineArgs[i].Length - 1, 4096)).Split(new[] { '=' }, 2)[1];
+                                AValue = arg.Split(new[] { '=' }, 2)[1];
                             }
                             return result;
                         }
