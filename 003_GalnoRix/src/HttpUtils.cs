@@ -105,7 +105,7 @@ namespace GalnoRix {
     public override int Read(byte[] Buffer,int Offset,int Count) {
       int j = 0;
       if (FPosition >= 0 && Count >= 0) {
-        j = (int)((long)FSize - FPosition);
+        j = (int)Math.Max(0L, (long)FSize - FPosition);
         if (j > 0) {
           if (j > Count)
             j = Count;
@@ -237,7 +237,7 @@ namespace GalnoRix {
       CurPos += tRtn;
       if (EndPos < CurPos) 
         EndPos = CurPos;
-      FIsChanged = (tRtn!=0);
+      if (tRtn!=0) FIsChanged = true;
       return tRtn;
     }
     protected virtual bool SyncVIOs() {
