@@ -228,10 +228,16 @@ namespace GalnoRix {
             File = new TCCHFileStream(aPath, TFileMode.fmCreate);
             aEncryptedVIOs = new TCCHEncryptedVIOs(File, TFileMode.fmCreate, false, true);
 
-            if (aVios != null) {
-                aEncryptedVIOs.Seek(0, System.IO.SeekOrigin.Begin);
-                aVios.Seek(0, System.IO.SeekOrigin.Begin);
-                aEncryptedVIOs.CopyFrom(aVios, aVios.Size);
+            try {
+                if (aVios != null) {
+                    aEncryptedVIOs.Seek(0, System.IO.SeekOrigin.Begin);
+                    aVios.Seek(0, System.IO.SeekOrigin.Begin);
+                    aEncryptedVIOs.CopyFrom(aVios, aVios.Size);
+                    }
+                }
+            finally {
+                aEncryptedVIOs.Close();
+                File.Close();
                 }
             File = null;
             aVios = null;
