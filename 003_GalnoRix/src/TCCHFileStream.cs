@@ -142,9 +142,8 @@ namespace GalnoRix
                 // throw.
                 if (Handle != IntPtr.Zero)
                 {
-                    // Reopening replaces the buffer. The old one is disposed first.
-                    if (FBufferedStream != null)
-                        FBufferedStream.Dispose();
+                    // Reopening replaces the buffer. The old one was flushed before the reopen and is
+                    // dropped without disposing, since disposing it would close FFileStream.
                     FBufferedStream = new BufferedStream(FFileStream);
                     // Every open starts at offset 0 of the synchronized file.
                     FBufferedStream.Position = 0;
@@ -156,6 +155,10 @@ namespace GalnoRix
             Boolean bRes;
             TCCHSyncFileOpenMode OpenMode = TCCHSyncFile.getSyncOpenMode(Mode);
             TCCHSyncFileShareMode ShareMode = TCCHSyncFile.getSyncShareMode(Mode);
+            if (FFileStream == null)
+                FFileStream = new TCCHSyncFile();
+            if (FBufferedStream != null)
+                FBufferedStream.Flush();
             bRes = FFileStream.Open(FileName, OpenMode, ShareMode);
             CommonCreate();
             return bRes;
@@ -165,6 +168,10 @@ namespace GalnoRix
             Boolean bRes;
             TCCHSyncFileOpenMode OpenMode = TCCHSyncFile.getSyncOpenMode(Mode);
             TCCHSyncFileShareMode ShareMode = TCCHSyncFile.getSyncShareMode(Mode);
+            if (FFileStream == null)
+                FFileStream = new TCCHSyncFile();
+            if (FBufferedStream != null)
+                FBufferedStream.Flush();
             bRes = FFileStream.Open(FileName, OpenMode, ShareMode);
             CommonCreate();
             return bRes;
