@@ -219,12 +219,12 @@ namespace GalnoRix
                 vLng = AsString("General", "DefaultLanguage", "0");
                 WorkspaceInfo.Language = (eLanguage)Convert.ToInt32(FLanguageHelper.GetMRULanguage(vLng));
 
-                vWshDir = paramWorkspace.WorkspaceDir;
-                vWshPath = paramWorkspace.WorkspacePath;
-
                 // Raised every time with no forced creation, so the handler is the place that
                 // fills in DefaultPath, WorkspacePath and the other fields read below.
                 DoWorkspaceNotFound(paramWorkspace);
+
+                vWshDir = paramWorkspace.WorkspaceDir;
+                vWshPath = paramWorkspace.WorkspacePath;
 
                 vResult = false;
                 workspacePath = WorkspaceInfo.DefaultPath;
@@ -331,13 +331,13 @@ namespace GalnoRix
             }
 
             // An empty path from the handler skips the system layer. Every later FOrdonedList[0]
-            // access assumes that layer exists. The layer is initialized from the fixed file name,
-            // while the stored path is the one the handler returned.
+            // access assumes that layer exists. The layer is initialized from, and records, the
+            // path the handler returned.
             if (vFilePath != "")
             {
                 FOrdonedList.Add(new TCCHSystemSecurity());                      
                 (FOrdonedList[FOrdonedList.Count-1] as ICCHBasicSecurity).ObjectName="System.Software.dat";               
-                (FOrdonedList[FOrdonedList.Count-1] as ICCHBasicSecurity).Initialize(vSystemDir+ "System.Software.dat");               
+                (FOrdonedList[FOrdonedList.Count-1] as ICCHBasicSecurity).Initialize(vFilePath);               
                 (FOrdonedList[FOrdonedList.Count-1] as ICCHBasicSecurity).Load();
 
                 (FOrdonedList[0] as ICCHBasicSecurity).SetData("ConfigurationFiles", "Software", vFilePath);
