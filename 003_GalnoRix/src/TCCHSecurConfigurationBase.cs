@@ -1062,13 +1062,13 @@ namespace GalnoRix
         /// <summary>
         /// The clone's values are copied into this object first. Only after that are keys that the
         /// clone no longer has removed from this object's last level. Together these steps make
-        /// this object match the clone. The first step skips the GUID check because ApplyDeleteFrom
-        /// performs it.
+        /// this object match the clone. Both steps check the GUID, so a clone of another
+        /// configuration changes nothing.
         /// </summary>
         public bool ReAttatch(ICCHSecurConfiguration aClonedSecurityManager)
         {
             bool ReturnValue;
-            ReturnValue = ((ICCHSecurConfigurationHelper)(aClonedSecurityManager)).ApplyChangeTo(this, false);
+            ReturnValue = ((ICCHSecurConfigurationHelper)(aClonedSecurityManager)).ApplyChangeTo(this, true);
             if (ReturnValue)
                 ReturnValue = this.ApplyDeleteFrom(aClonedSecurityManager);
             return ReturnValue;
@@ -1135,8 +1135,9 @@ namespace GalnoRix
         {
             bool ReturnValue = SecurConfigurationBase.CopyFile(Source, Target, false);
             TraceLog.Trace("TCCHSecurConfiguration.DoRestore", "Result: " + ReturnValue.ToString() + " Source: " + Source + " Target: " + Target);
-            // The backup file is deleted whatever the copy result.
-            System.IO.File.Delete(Source);
+            // The backup file is deleted only when the copy succeeded.
+            if (ReturnValue)
+                System.IO.File.Delete(Source);
             return ReturnValue;
         }
 
@@ -1180,6 +1181,8 @@ namespace GalnoRix
             try
             {
                 MySource = FileUtils.IncludeTrailingPathDelimiter(FCommonDataPath) + FNameSpace + "\\";
+                if (!System.IO.Directory.Exists(MySource + "Bak\\") || System.IO.Directory.GetFiles(MySource + "Bak\\", "*.dat").Length == 0)
+                    return false;
                 Restore_DeleteFiles(MySource, ref faDirectory, ref sr);
                 MyDest = MySource + "Bak\\";
                 faDirectory = 0;

@@ -178,6 +178,10 @@ namespace GalnoRix.Tests
                 Assert.Equal("v", config.AsString("General", "Added", ""));
                 Assert.True(config.ReAttatch(clone));
                 Assert.Equal("w", config.AsString("General", "Added", ""));
+
+                string systemFile = ((ICCHOrganizedSecurity)config.GetSecurityLayerByName("System.Software.dat")).getPath();
+                Assert.False(config.Restore());
+                Assert.True(File.Exists(systemFile));
             });
         }
 
