@@ -113,8 +113,10 @@ namespace GalnoRix {
 			get {
 				TListOfBlock Result;
 				
-				// Unlike the other parts, no check for -1 here: an entry built with the
-				// one-argument constructor seeks to -1 before reading the block list.
+				// Like the other parts, an index of -1 marks the block list as absent, and an
+				// empty block list is returned.
+				if(FListOfBlockIndex < 0)
+					return new TListOfBlock(0);
 				FEntryDataPtr.Seek(FListOfBlockIndex, System.IO.SeekOrigin.Begin);
 					
 					ushort NumberOfBlocks = FEntryDataPtr.ReadWord();
