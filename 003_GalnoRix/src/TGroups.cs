@@ -122,7 +122,7 @@ namespace GalnoRix
 				IUser user = (IUser)obj;
 				// Group -1 is passed, so this users list is not bound to one group.
 				IUsers users = new TUsers(Server, DatabaseName, -1);
-				if (users.Locate(user.GetName()))
+				if (!users.Locate(user.GetName()))
 				{
 					users.Insert();
 					IUser User = (IUser)users.CurrentItem();

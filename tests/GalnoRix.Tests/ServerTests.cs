@@ -116,6 +116,10 @@ namespace GalnoRix.Tests
                 AddUser(server, "cid", "secret1", clerks);
                 AddUser(server, "tia", "secret1", temps);
                 AddUser(server, "tom", "secret1", temps);
+                bool allow = true;
+                Assert.True(server.Users().Locate("bob"));
+                ((TGroups)server.Groups()).pasteQuery(server.Users().CurrentItem(), ref allow);
+                Assert.False(allow);
 
                 Assert.True(server.Groups().Locate(clerks));
                 var group = (IGroup)server.Groups().CurrentItem();
