@@ -218,9 +218,8 @@ namespace GalnoRix
                 conf.SetData("Updater", "EXENAME", FResMan.GetString("VersionConstant\\PRODUCT_EXE_NAME"));
 
                 // The first argument is passed again on restart unless it is an updater "UNAME="
-                // argument. Substring(0, 6) throws if that argument is shorter than six
-                // characters.
-                if (Environment.GetCommandLineArgs().Length >= 2 && Environment.GetCommandLineArgs()[1].Substring(0, 6) != "UNAME=")
+                // argument.
+                if (Environment.GetCommandLineArgs().Length >= 2 && !Environment.GetCommandLineArgs()[1].StartsWith("UNAME=", StringComparison.Ordinal))
                 {
                     conf.SetData("Updater", "EXEPARAM", "\"" + Environment.GetCommandLineArgs()[1] + "\"");
                     TraceLog.Trace("TWindowsInstallerSupport.DoClienUpdate EXEPARAM=", Environment.GetCommandLineArgs()[1]);
@@ -320,7 +319,7 @@ namespace GalnoRix
             bool result = true;
             //===============
             //Si déclenché depuis l'Updater, Le MSG662 a déjà été affiché. (Donc pas besoin de demander, tout est Ok).
-            if (Environment.GetCommandLineArgs().Length >= 2 && Environment.GetCommandLineArgs()[1].Substring(0, 6) == "UNAME=")
+            if (Environment.GetCommandLineArgs().Length >= 2 && Environment.GetCommandLineArgs()[1].StartsWith("UNAME=", StringComparison.Ordinal))
             {
                 TraceLog.Trace("TWindowsInstallerSupport.CheckConfirmUpdate", "Viens de l'updater = exit (pas MSG662)");
                 return result;
