@@ -10,6 +10,7 @@ namespace MITEMEX
     public class LocalizationHelper : Singleton<LocalizationHelper>
     {
         private static readonly object _lock = new object();
+        private static bool _settingsUpgraded;
 
         public static void Initialize()
         {
@@ -54,12 +55,16 @@ namespace MITEMEX
             {
                 var culture = string.Empty;
 
-                // Settings are upgraded on every call; any failure is logged and leaves culture
+                // Settings are upgraded once per process; any failure is logged and leaves culture
                 // empty.
                 try
                 {
                     // Migrate settings from previous versions of the application.
-                    Properties.Settings.Default.Upgrade();
+                    if (!_settingsUpgraded)
+                    {
+                        Properties.Settings.Default.Upgrade();
+                        _settingsUpgraded = true;
+                    }
 
                     culture = Properties.Settings.Default.CultureV2;
                 }
