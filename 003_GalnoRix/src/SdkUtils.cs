@@ -290,7 +290,7 @@ namespace GalnoRix
   /// The constructor argument is not passed to the base, so the message is the default one.
   /// </summary>
   public class ESecurityConfigurationNoProfile:Exception {
-    public ESecurityConfigurationNoProfile(string cossin):base(){
+    public ESecurityConfigurationNoProfile(string message):base(){
     }
   }
 

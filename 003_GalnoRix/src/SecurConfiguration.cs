@@ -35,13 +35,13 @@ namespace GalnoRix
     /// </summary>
     public class EInvalidWindowsUserNameException : Exception
     {
-        public EInvalidWindowsUserNameException(string cossin)
+        public EInvalidWindowsUserNameException(string message)
         {
         }
     }
     public class ESecurityConfigurationFileNotFound : Exception
     {
-        public ESecurityConfigurationFileNotFound(string cossin)
+        public ESecurityConfigurationFileNotFound(string message)
         {
         }
     }
