@@ -282,7 +282,7 @@ namespace GalnoRix
 
                 if (a_bkInstallerNamespaceKey != null)
                 {
-                    result = System.Convert.ToBoolean(a_bkInstallerNamespaceKey.GetValue((string)"LocalVersion"));
+                    result = System.Convert.ToBoolean(a_bkInstallerNamespaceKey.GetValue("LocalVersion"));
                 }
             }
             finally
