@@ -19,7 +19,7 @@ namespace GalnoRix
         public TCCHCompressedStream(TCCHVIOs aVIOs, TFileMode aMode)
         {
             FVIOs = aVIOs ?? throw new ECCHVIOsError("No VIOs to compress");
-            FWritable = ((int)aMode & (int)TFileMode.fmOpenWrite) != 0;
+            FWritable = (aMode & TFileMode.fmOpenWrite) != 0;
             if (aMode != TFileMode.fmCreate && aMode != TFileMode.fmOpenWrite && FVIOs.Size > 0)
             {
                 FVIOs.Position = 0;

@@ -29,7 +29,7 @@ namespace GalnoRix
         public static TCCHSyncFileOpenMode getSyncOpenMode(TFileMode aMode)
         {
             if (aMode == TFileMode.fmCreate) return TCCHSyncFileOpenMode.sfomCreate;
-            switch ((TFileMode)((int)aMode & 3))
+            switch (aMode & TFileMode.fmOpenReadWrite)
             {
                 case TFileMode.fmOpenReadWrite: return TCCHSyncFileOpenMode.sfomReadWrite;
                 case TFileMode.fmOpenWrite: return TCCHSyncFileOpenMode.sfomWrite;
@@ -40,7 +40,7 @@ namespace GalnoRix
         /// <summary>Creating, or denying others read or write, opens the file exclusively.</summary>
         public static TCCHSyncFileShareMode getSyncShareMode(TFileMode aMode)
         {
-            return aMode == TFileMode.fmCreate || ((int)aMode & 0x0C) != 0
+            return aMode == TFileMode.fmCreate || (aMode & (TFileMode.fmShareDenyWrite | TFileMode.fmShareDenyRead)) != 0
                 ? TCCHSyncFileShareMode.sfsmExclusive : TCCHSyncFileShareMode.sfsmConcurrentRead;
         }
 
