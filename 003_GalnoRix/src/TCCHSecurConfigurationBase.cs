@@ -1181,10 +1181,10 @@ namespace GalnoRix
             try
             {
                 MySource = FileUtils.IncludeTrailingPathDelimiter(FCommonDataPath) + FNameSpace + "\\";
-                if (!System.IO.Directory.Exists(MySource + "Bak\\") || System.IO.Directory.GetFiles(MySource + "Bak\\", "*.dat").Length == 0)
+                MyDest = MySource + "Bak\\";
+                if (!System.IO.Directory.Exists(MyDest) || System.IO.Directory.GetFiles(MyDest, "*.dat").Length == 0)
                     return false;
                 Restore_DeleteFiles(MySource, ref faDirectory, ref sr);
-                MyDest = MySource + "Bak\\";
                 faDirectory = 0;
                 if (ShineOn.Rtl.TSearchRec.FindFirst(MyDest + "*.dat", faDirectory, ref sr) == 0)
                 {
