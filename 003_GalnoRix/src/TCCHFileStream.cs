@@ -152,16 +152,8 @@ namespace GalnoRix
         }
         public bool Open(String FileName, TFileMode Mode, Boolean CloseAtDestroy)
         {
-            Boolean bRes;
-            TCCHSyncFileOpenMode OpenMode = TCCHSyncFile.getSyncOpenMode(Mode);
-            TCCHSyncFileShareMode ShareMode = TCCHSyncFile.getSyncShareMode(Mode);
-            if (FFileStream == null)
-                FFileStream = new TCCHSyncFile();
-            if (FBufferedStream != null)
-                FBufferedStream.Flush();
-            bRes = FFileStream.Open(FileName, OpenMode, ShareMode);
-            CommonCreate();
-            return bRes;
+            // CloseAtDestroy is not used: only the constructor sets ownership.
+            return Open(FileName, Mode);
         }
         public Boolean Open(String FileName, TFileMode Mode)
         {
