@@ -291,7 +291,6 @@ namespace MITEMEX.Windows
                     throw new NotSupportedException(BaseInstantUpdateAppResource.NoInstallLocationError);
                 }
 
-                exeName = AppsViewModel.GetInstance().Master.Read("ExeName") ?? DoGetAppExeName();
                 restartApp = Path.Combine(AppsViewModel.GetInstance().Master.InstallLocation, exeName);
                 if (File.Exists(restartApp)) // is installed in MS
                 {
