@@ -569,7 +569,9 @@ namespace GalnoRix
 			}
 			#endregion finally
 
-			IsDirty = false;
+			// A failed write keeps the section dirty, so the next save tries it again.
+			if (Result)
+				IsDirty = false;
 
 			return Result;
 		}

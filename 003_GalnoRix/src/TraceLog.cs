@@ -365,6 +365,8 @@ namespace GalnoRix
                     catch (Exception ex)
                     {
                         string msg = ex.Message;
+                        // A path that cannot name a file leaves the log closed.
+                        return;
                     }
                     // Abre o arquivo e escreve informações.
                     StreamWriter sw = FLogFile.CreateText();
@@ -376,20 +378,19 @@ namespace GalnoRix
                     FLogFile = new FileInfo(GetLogFullPath(FBaseLogFileName));
                     if (FLogFile.Exists)
                     {
-                        FLogOpened = true;
                         FAlreadyTriedLog = true;
                         try
                         {
                             FStreamWriter = FLogFile.CreateText();
+                            FLogOpened = true;
+                            // A separator line with the open time marks the start of each session
+                            // in the file.
+                            FStreamWriter.WriteLine("---------------------------" + DateTime.Now.ToString() + "---------------------------");
                         }
                         catch (Exception ex)
                         {
                             string msg = ex.Message;
                         }
-
-                        // A separator line with the open time marks the start of each session in
-                        // the file.
-                        FStreamWriter.WriteLine("---------------------------" + DateTime.Now.ToString() + "---------------------------");
                     }
                 }
                 if (FLogOpened)

@@ -99,6 +99,9 @@ namespace GalnoRix.Tests
             Assert.Equal("10", left);
             Assert.True(prefs.SetData("Window", "Top", "30"));
             prefs.RemoveKey("Window", "Left");
+            // A save that cannot write leaves the changes to the next save.
+            using (new FileStream(file, FileMode.Open, FileAccess.Read, FileShare.Read))
+                Assert.ThrowsAny<IOException>(() => prefs.Save());
             Assert.True(prefs.Save());
 
             Assert.Contains("Top=30", File.ReadAllText(file));
@@ -255,6 +258,11 @@ namespace GalnoRix.Tests
                 TraceLog.CloseTraceLogFile();
                 Assert.Contains("second session", File.ReadAllText(Path.Combine(dir, "Test-TraceLog.txt")));
                 Assert.Equal(first, File.ReadAllText(TraceLog.GetLogFullPath(TraceLog.FBaseLogFileNameBak)));
+                // A folder that cannot name a file leaves the earlier log alone.
+                TraceLog.SetTraceLogFolder(dir + "\0");
+                TraceLog.Trace("Proc", "nowhere");
+                TraceLog.SetTraceLogFolder(dir);
+                Assert.Contains("second session", File.ReadAllText(Path.Combine(dir, "Test-TraceLog.txt")));
 
                 string[] args = TraceLog.CommandLineArgs;
                 TraceLog.CommandLineArgs = new[] { "prog", "/TraceLogFolder=" + dir + "/logs=cmd" };
