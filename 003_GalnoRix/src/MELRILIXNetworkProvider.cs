@@ -359,7 +359,8 @@ namespace GalnoRix
 	{
         SubPath = "Installation\\Program Files\\" + this.FResMan.GetString("VersionConstant\\DIRECTORY_NAME_SPACE") + "\\";
 		Path = this.FServerPath;
-		Path = Path.Replace(SubPath,"");
+		// The subfolder is cut off by its length, since its casing may differ from the resource value.
+		Path = Path.Substring(0, Path.Length - SubPath.Length);
 
 		string InstalledPath = SubPath;
 		// Substring throws when FServerPath is shorter than the subfolder, so the path must end

@@ -126,9 +126,11 @@ namespace GalnoRix
 				{
 					users.Insert();
 					IUser User = (IUser)users.CurrentItem();
+					User.Edit();
 					User.SetName(user.GetName());
 					User.SetFirst_Name(user.GetFisrt_Name());
 					User.SetLast_Name(user.GetLast_Name());
+					User.Post();
 				}
 				else
 					allow = false;

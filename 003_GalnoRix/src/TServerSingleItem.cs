@@ -70,13 +70,16 @@ namespace GalnoRix
                 FTable.Delete();
                 if(FTable.Eof == false || FTable.Bof == false)
                     FTable.Bookmark = FOldBookMark;
-                FCriticalSection.Leave();
             }
             catch (Exception ex)
             {
                 if (MELRILIXException.MELRILIXShouldReRaise(ex))
                     throw ex;
                 Result = false;
+            }
+            finally
+            {
+                FCriticalSection.Leave();
             }
             return Result;
         }

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Text;
+using System.Threading.Tasks;
 using GalnoRix;
 using Xunit;
 
@@ -120,6 +121,14 @@ namespace GalnoRix.Tests
                 Assert.True(server.Users().Locate("bob"));
                 ((TGroups)server.Groups()).pasteQuery(server.Users().CurrentItem(), ref allow);
                 Assert.False(allow);
+                using (var other = new TServer(dir + "\\Other\\", "Data", resMan, true))
+                {
+                    AddUser(other, "zed", "secret1", AddGroup(other, "Guests", eGroupCredential.gcUser));
+                    Assert.True(other.Users().Locate("zed"));
+                    allow = true;
+                    Assert.True(((TGroups)server.Groups()).pasteQuery(other.Users().CurrentItem(), ref allow));
+                    Assert.True(allow);
+                }
 
                 Assert.True(server.Groups().Locate(clerks));
                 var group = (IGroup)server.Groups().CurrentItem();
@@ -136,12 +145,17 @@ namespace GalnoRix.Tests
 
                 Assert.True(server.Groups().Locate(temps));
                 IUsers tempUsers = ((IGroup)server.Groups().CurrentItem()).Users();
+                var tia = (IUser)tempUsers.CurrentItem();
                 Assert.True(tempUsers.delete());
+                // A delete that fails leaves the user free for other threads.
+                Assert.False(tia.delete());
+                Task<bool> again = Task.Run(() => tia.delete());
+                Assert.True(again.Wait(10000));
                 tempUsers.Dispose();
             }
 
             using (var server = new TServer(serverPath, "Data", resMan, false))
-                Assert.Equal("bob ", UserNames(server.Users()));
+                Assert.Equal("bob zed ", UserNames(server.Users()));
         }
 
         [Fact]
@@ -199,6 +213,9 @@ namespace GalnoRix.Tests
                 IServer found = provider.GetServer();
                 Assert.NotNull(found);
                 Assert.True(found.Groups().LocateByName("Accounting"));
+                provider.ResetServer();
+                provider.SetPath(serverPath + @"installation\program files\testproduct\");
+                Assert.NotNull(provider.GetServer());
 
                 provider.ResetServer();
                 Assert.NotNull(provider.GetServer());
