@@ -229,8 +229,9 @@ namespace GalnoRix
 
         // Several folders can match because folders nest. For example, a path under the AppData
         // folder also starts with the profile folder. The longest match is kept below, so that the
-        // most specific placeholder wins.
-        if (aPathFilename.StartsWith(ShellPath))
+        // most specific placeholder wins. The prefix must end at a separator or at the end of the
+        // path, so a sibling folder whose name only begins the same way does not match.
+        if (aPathFilename.StartsWith(ShellPath) && (aPathFilename.Length == ShellPath.Length || "\\/".IndexOf(aPathFilename[ShellPath.Length]) >= 0))
         {
           if (maxIndex == -1)
             maxIndex = i;

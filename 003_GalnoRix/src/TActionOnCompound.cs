@@ -1015,7 +1015,7 @@ namespace GalnoRix
                     case cstFILE:
                         try 
                         {
-                            aFileStream = new FileStream(theString, FileMode.Open);
+                            aFileStream = new FileStream(theString, FileMode.Open, FileAccess.Read);
                             fileSize = aFileStream.Length;
                             aFileStream.Position = 0L;
                             // One extra byte is allocated; only fileLength bytes, as Read

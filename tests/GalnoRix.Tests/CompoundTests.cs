@@ -94,6 +94,11 @@ namespace GalnoRix.Tests
                 Assert.True(action.Write(TActionOnCompound.cstBOOL, "UUSSU".ToCharArray(), @"Res\LowerBool", "true"));
                 Assert.True(action.Write(TActionOnCompound.cstDEC, "UUSSU".ToCharArray(), @"Res\TextDec", 1234.5678));
                 Assert.True(action.Write(TActionOnCompound.cstLINE, "UUBBU".ToCharArray(), @"Res\Lines", lines));
+                // A file that another program holds open for reading can still be stored.
+                string source = Path.Combine(dir, "source.txt");
+                File.WriteAllText(source, new string('f', 300));
+                using (new FileStream(source, FileMode.Open, FileAccess.Read, FileShare.Read))
+                    Assert.True(action.Write(TActionOnCompound.cstFILE, "UUBBU".ToCharArray(), @"Res\File", source));
             }
 
             using (var resMan = new TCCHResManLite(FileName))
@@ -110,6 +115,7 @@ namespace GalnoRix.Tests
                 var read = new ShineOn.Rtl.TStringList();
                 Assert.Equal(2, resMan.GetLines(@"Res\Lines", read));
                 Assert.Equal("second", read[1]);
+                Assert.Equal(300, resMan.GetStream(@"Res\File").Size);
                 Assert.False(resMan.PathExists(@"Res\Missing"));
                 Assert.Equal("", resMan.GetString(@"Res\Missing"));
             }

@@ -108,6 +108,9 @@ namespace GalnoRix.Tests
             Assert.Equal("relative/file", TCCHVIOs.ExpandShellPath("relative/file"));
             Assert.Equal("$SH_NOSUCHFOLDER/file.txt", TCCHVIOs.ExpandShellPath("$SH_NOSUCHFOLDER/file.txt"));
 
+            string sibling = Path.Combine(appData + "Old", "a.txt");
+            Assert.Equal(sibling, TCCHVIOs.ExpandShellPath(TCCHVIOs.CollapseShellPath(sibling)));
+
             string temp = Path.Combine(Path.GetTempPath(), "t.tmp");
             Assert.Equal(temp, TCCHVIOs.ExpandShellPath(TCCHVIOs.CollapseShellPath(temp)));
         }
