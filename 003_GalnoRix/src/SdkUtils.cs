@@ -209,15 +209,20 @@ namespace GalnoRix
               break;
             }
 
+          default: // Windows 10 and later
+            {
+              result = TWindowsVersion.wsHigher;
+              break;
+            }
+
         }
 
       }
       else
         result = TWindowsVersion.wsDeprecated; // Any not 32 or 64 bit, so no support.
 
-      // Every unmatched major or minor version, including major 10 and majors above 6, leaves
-      // wsUnknown and ends up here, so callers must expect an exception rather than a fallback
-      // value.
+      // An unmatched minor version of 5 or 6 leaves wsUnknown and ends up here, so callers must
+      // expect an exception rather than a fallback value.
       if (result == TWindowsVersion.wsUnknown || result == TWindowsVersion.wsDeprecated)
       {
         throw new Exception("Invalid or deprecated operating system.");
