@@ -861,9 +861,9 @@ namespace GalnoRix
                             if (ascii)
                             {
                                 m_bwritetoheader = true;
-                                // Text decimals use the current culture's format, and are read
-                                // back with Convert.ToSingle.
-                                string sValue = Convert.ToString(theValue);
+                                // Text decimals use the current culture's format with every digit
+                                // kept, and are read back with Convert.ToDouble.
+                                string sValue = theValue.ToString("R");
                                 int aLength = sValue.Length;
                                 Array.Resize(ref theHeader, aLength + 3);
                                 theHeader[2] = 72;

@@ -163,8 +163,9 @@ namespace GalnoRix
         //******************************************************************************
         public IUser EditedBy()
         {
-            Server.Users().Locate(FTable.FieldByName("EditedBy").AsString);
-            IUser Result = (IUser)Server.Users().CurrentItem();
+            IUser Result = null;
+            if (Server.Users().Locate(FTable.FieldByName("EditedBy").AsString))
+                Result = (IUser)Server.Users().CurrentItem();
             return Result;
         }
 

@@ -93,6 +93,7 @@ namespace GalnoRix.Tests
                 Assert.True(action.Write(TActionOnCompound.cstBOOL, "UUSSU".ToCharArray(), @"Res\Bool", "TRUE"));
                 Assert.True(action.Write(TActionOnCompound.cstBOOL, "UUSSU".ToCharArray(), @"Res\LowerBool", "true"));
                 Assert.True(action.Write(TActionOnCompound.cstDEC, "UUSSU".ToCharArray(), @"Res\TextDec", 1234.5678));
+                Assert.True(action.Write(TActionOnCompound.cstDEC, "UUSSU".ToCharArray(), @"Res\FullDec", 0.1 + 0.2));
                 Assert.True(action.Write(TActionOnCompound.cstLINE, "UUBBU".ToCharArray(), @"Res\Lines", lines));
                 // A file that another program holds open for reading can still be stored.
                 string source = Path.Combine(dir, "source.txt");
@@ -112,6 +113,7 @@ namespace GalnoRix.Tests
                 Assert.True(resMan.GetBool(@"Res\Bool"));
                 Assert.True(resMan.GetBool(@"Res\LowerBool"));
                 Assert.Equal(1234.5678, resMan.GetDec(@"Res\TextDec"));
+                Assert.Equal(0.1 + 0.2, resMan.GetDec(@"Res\FullDec"));
                 var read = new ShineOn.Rtl.TStringList();
                 Assert.Equal(2, resMan.GetLines(@"Res\Lines", read));
                 Assert.Equal("second", read[1]);

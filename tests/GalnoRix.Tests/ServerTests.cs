@@ -73,6 +73,7 @@ namespace GalnoRix.Tests
                 int group = AddGroup(server, "Accounting", eGroupCredential.gcUser);
                 AddUser(server, "alice", "secret1", group);
                 var alice = (IUser)server.Users().CurrentItem();
+                Assert.Null(alice.EditedBy());
                 alice.Edit();
                 alice.SetEmail("typo@example");
                 alice.Cancel();
